@@ -1,0 +1,48 @@
+using System;
+using System.Drawing;
+using System.ComponentModel;
+using System.Windows.Forms;
+
+namespace Meldevio.WindowsForms.Editor
+{
+    /// <summary>
+    /// A placeholder that paints a pink box with the type name it was given.
+    /// </summary>
+    class UnknownControl : Control
+    {
+        private String typeName;
+
+        public UnknownControl(string typeName)
+        {
+            this.typeName = typeName;
+        }
+        protected override void OnPaint(PaintEventArgs e)
+        {
+            Font font = new Font("Arial", 8);
+            SolidBrush brush1 = new SolidBrush(Color.Red);
+
+            SolidBrush brush2 = new SolidBrush(Color.Gray);
+            SolidBrush brush3 = new SolidBrush(Color.Pink);
+
+            // One pixel smaller because DrawRectangle spans the width plus one, which keeps the
+            // border inside the client area.
+            Rectangle rect = new Rectangle(0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
+
+            // The fill is drawn first so the text and border draw over it.
+            e.Graphics.FillRectangle(brush3, rect);
+            e.Graphics.DrawString(String.Format("Unknown component: {0}", this.TypeName), font, brush1, 0, 0);
+            e.Graphics.DrawRectangle(new Pen(brush2), rect);
+        }
+        public string TypeName
+        {
+            get
+            {
+                return typeName;
+            }
+            set
+            {
+                typeName = value;
+            }
+        }
+    }
+}

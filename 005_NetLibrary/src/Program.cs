@@ -1,0 +1,190 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+
+namespace NetLibrary
+{
+    class Program
+    {
+
+        static void NotFound(string fileName)
+        {
+            Console.WriteLine("Could not find " + fileName);
+        }
+
+        /// <summary>
+        /// Exactly three arguments treat args[2] as a response file. More than three handle one
+        /// BAML file.
+        /// </summary>
+        private static int Baml(string[] args)
+        {
+            if (args.Length < 3)
+            {
+                Console.WriteLine("baml assemblyfile responsefile");
+                Console.WriteLine("baml assemblyfile bamlfile translationfile [localizedbamlfile]");
+                return 1;
+            }
+            string assemblyFile = Path.GetFullPath(args[1]);
+            if (!File.Exists(assemblyFile))
+            {
+                NotFound(assemblyFile);
+                return 1;
+            }
+            Baml baml = new Baml();
+
+            try
+            {
+                baml.AssemblyFileName = assemblyFile;
+            }
+            catch (Exception ex)
+            {
+                Console.WriteLine("Could not load assembly: "+ex.Message);
+                return 1;
+            }
+
+            // Process one baml file
+            if (args.Length > 3)
+            {
+                string bamlFile = Path.GetFullPath(args[2]);
+                if (!File.Exists(bamlFile))
+                {
+                    NotFound(bamlFile);
+                    return 1;
+                }
+                string translationFile = "";
+                if (args.Length > 3)
+                {
+                    translationFile = Path.GetFullPath(args[3]);
+                }
+
+                int result;
+                if (args.Length > 4)
+                {
+                    // Checked only when applying, because on extraction this path is the output.
+                    if (!File.Exists(translationFile))
+                    {
+                        NotFound(translationFile);
+                        return 1;
+                    }
+                    string localizedFile = Path.GetFullPath(args[4]);
+                    result = baml.UpdateBamlFile(bamlFile, localizedFile, translationFile );
+                }
+                else
+                {
+                    result = baml.ProcessBamlFile(bamlFile, translationFile);
+                }
+                if (result != 0)
+                    Console.Error.WriteLine(baml.Error);
+                return result;
+            }
+            // Process many baml files
+            int returnResult = 0;
+            // Response file format: one line per file, "baml;translations[;localized]", with
+            // relative paths resolved against the response file's folder. Each line needs at least
+            // one ';', or parts[1] throws.
+            string responseFile = Path.GetFullPath(args[2]);
+            string responseDir = Path.GetDirectoryName(responseFile);
+
+            List<BamlFile> bamls = new List<BamlFile>();
+            using (StreamReader reader = new StreamReader(responseFile))
+            {
+                string line;
+                while ((line = reader.ReadLine()) != null)
+                {
+                    string[] parts = line.Split(new char[]{';'} );
+                    BamlFile baml2 = new BamlFile()
+                    {
+                        File = parts[0],
+                        TranslationsFile = parts[1],
+                    };
+                    if (!Path.IsPathRooted(baml2.File))
+                        baml2.File = Path.Combine(responseDir, baml2.File);
+                    if (!Path.IsPathRooted(baml2.TranslationsFile))
+                        baml2.TranslationsFile = Path.Combine(responseDir, baml2.TranslationsFile);
+                    if (parts.Length >= 3)
+                    {
+                        baml2.LocalizedFile = parts[2];
+                        if (!Path.IsPathRooted(baml2.LocalizedFile))
+                            baml2.LocalizedFile = Path.Combine(responseDir, baml2.LocalizedFile);
+                    }
+                    bamls.Add(baml2);
+                }                
+            }
+            // The first line alone decides whether every line is updated or extracted.
+            bool doLocalize = bamls.Count > 0 && !string.IsNullOrEmpty(bamls[0].LocalizedFile);
+            foreach (BamlFile baml2 in bamls)
+            {
+                int fileResult;
+                if (doLocalize)
+                    fileResult = baml.UpdateBamlFile(baml2.File, baml2.LocalizedFile, baml2.TranslationsFile);
+                else
+                    fileResult = baml.ProcessBamlFile(baml2.File, baml2.TranslationsFile );
+
+                // Each call resets Error, so success stores an empty string.
+                baml2.Error = baml.Error;
+                // The exit code stays nonzero if any file failed, and later successes do not reset
+                // it.
+                if (fileResult != 0)
+                    returnResult = fileResult;
+            }
+            // The response file is rewritten in place with a fourth field for each file's error,
+            // e.g. "a.baml;a.xml;;" after a successful extraction.
+            using (StreamWriter writer = new StreamWriter(responseFile))
+            {
+                foreach (BamlFile baml2 in bamls)
+                {
+                    writer.WriteLine(baml2.File + ";" + baml2.TranslationsFile + ";" + baml2.LocalizedFile + ";" + baml2.Error );
+                }
+            }
+
+            return returnResult;
+        }
+
+        private static int Compile(string[] args)
+        {
+            return 0;
+        }
+
+        private static int Generate(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.WriteLine("generate resxfile");
+                return 1;
+            }
+            string resxFile = Path.GetFullPath(args[1]);
+            if (!File.Exists(resxFile))
+            {
+                NotFound(resxFile);
+                return 1;
+            }
+
+            return 0;
+        }
+
+        private static int Main(string[] args)
+        {
+            if (args.Length == 0)
+            {
+                Console.WriteLine("Usage: baml|compile|generate");
+                return 1;
+            }
+            // Task names are matched case-insensitively.
+            string task = args[0].ToLower();
+            switch (task)
+            {
+                case "baml":
+                    return Baml(args);
+                case "compile":
+                    return Compile(args);
+                case "generate":
+                    return Generate(args);
+                default:
+                    Console.WriteLine("Invalid task: " + task);
+                    return 1;
+            }
+        }
+
+
+    }
+}

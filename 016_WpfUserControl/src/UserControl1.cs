@@ -1,0 +1,18 @@
+#pragma warning disable 1591
+
+namespace WpfUserControl {
+    
+    
+    /// <summary>
+    /// UserControl1
+    /// </summary>
+    public partial class UserControl1 : System.Windows.Controls.UserControl {
+
+        public UserControl1() {
+            // Loads the XAML layout; firstNameEdit and lastNameEdit stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}
+
+#pragma warning restore 1591

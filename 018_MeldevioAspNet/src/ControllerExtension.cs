@@ -1,0 +1,61 @@
+using Microsoft.AspNetCore.Localization;
+using Microsoft.AspNetCore.Mvc;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace Meldevio.AspNet
+{
+	public static class ControllerExtension
+	{
+		public static string ImageExtToContentType(string ext)
+		{
+			if (ext == "jpg")
+				return "image/jpeg";
+
+			return "image/" + ext;
+		}
+
+		public static IActionResult GetImage(this ControllerBase controller, string webRootPath, string name)
+        {
+			string extLower = Path.GetExtension(name).Replace(".", "");
+			if (extLower == "")
+			{
+				extLower = "png";
+				name += ".png";
+			}
+
+			// The image can be in folders named after a language
+			List<string> folders = controller.Request.HttpContext.Features.Get<IRequestCultureFeature>()
+				.RequestCulture.UICulture.ToString().Split('-').ToList();
+
+			// We need a list of all possible file path from the longest to the shortest
+			Stack<string> possibleFolders = new Stack<string>();
+
+			string path = webRootPath + @"\images";
+
+			// The image can be the root
+			possibleFolders.Push(path + "\\" + name);
+
+			foreach (var folder in folders)
+            {
+				path += "\\" + folder;
+				possibleFolders.Push(path + "\\" + name);
+			}
+
+			// Go from the longest to the shortest
+			while (possibleFolders.Count > 0)
+			{
+				var possibleFolder = possibleFolders.Pop();
+				if (System.IO.File.Exists(possibleFolder))
+				{
+					// The localized file exists, return it
+					return controller.PhysicalFile(possibleFolder, ImageExtToContentType(extLower));
+				}
+			}
+
+			// The localized file doesn't exist, return 404
+			return controller.NotFound();
+		}
+	}
+}
