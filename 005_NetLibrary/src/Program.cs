@@ -140,9 +140,30 @@ namespace NetLibrary
             return returnResult;
         }
 
+        /// <summary>
+        /// The arguments are those of Compiler.CompileSatelliteAssembly in their order; files is
+        /// its ';'-separated list relative to dir.
+        /// </summary>
         private static int Compile(string[] args)
         {
-            return 0;
+            if (args.Length < 7)
+            {
+                Console.WriteLine("compile assemblyname outputfile culture version dir files [keyfile [keypassword [delaysign [privateresources]]]]");
+                return 1;
+            }
+            string keyFile = "";
+            if (args.Length > 7 && args[7] != "")
+                keyFile = Path.GetFullPath(args[7]);
+            string keyPassword = args.Length > 8 ? args[8] : "";
+            bool delaySign = args.Length > 9 && args[9].ToLower() == "true";
+            bool privateResources = args.Length > 10 && args[10].ToLower() == "true";
+
+            Compiler compiler = new Compiler();
+            int result = compiler.CompileSatelliteAssembly(args[1], Path.GetFullPath(args[2]), args[3], args[4],
+                Path.GetFullPath(args[5]), args[6], keyFile, keyPassword, delaySign, privateResources);
+            if (result != 0)
+                Console.Error.WriteLine(compiler.Error);
+            return result;
         }
 
         private static int Generate(string[] args)
