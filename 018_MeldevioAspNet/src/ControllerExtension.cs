@@ -32,15 +32,15 @@ namespace Meldevio.AspNet
 			// We need a list of all possible file path from the longest to the shortest
 			Stack<string> possibleFolders = new Stack<string>();
 
-			string path = webRootPath + @"\images";
+			string path = Path.Combine(webRootPath, "images");
 
 			// The image can be the root
-			possibleFolders.Push(path + "\\" + name);
+			possibleFolders.Push(Path.Combine(path, name));
 
 			foreach (var folder in folders)
             {
-				path += "\\" + folder;
-				possibleFolders.Push(path + "\\" + name);
+				path = Path.Combine(path, folder);
+				possibleFolders.Push(Path.Combine(path, name));
 			}
 
 			// Go from the longest to the shortest
