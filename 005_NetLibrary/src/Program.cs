@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Collections;
 using System.Collections.Generic;
+using System.Resources;
 
 namespace NetLibrary
 {
@@ -180,6 +182,27 @@ namespace NetLibrary
                 return 1;
             }
 
+            // Form1.fi.resx gives Form1.fi.resources beside it; file references resolve against
+            // the .resx file's folder.
+            try
+            {
+                using (ResXResourceReader reader = new ResXResourceReader(resxFile))
+                {
+                    reader.BasePath = Path.GetDirectoryName(resxFile);
+                    // Reads the whole .resx, so an invalid one fails before the output is created.
+                    IDictionaryEnumerator enumerator = reader.GetEnumerator();
+                    using (ResourceWriter writer = new ResourceWriter(Path.ChangeExtension(resxFile, ".resources")))
+                    {
+                        while (enumerator.MoveNext())
+                            writer.AddResource(enumerator.Key.ToString(), enumerator.Value);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                Console.Error.WriteLine(ex.Message);
+                return 1;
+            }
             return 0;
         }
 
