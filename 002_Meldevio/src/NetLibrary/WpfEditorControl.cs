@@ -94,9 +94,13 @@ namespace NetLibrary
                 try
                 {
                     // Clear the old data
+                    Controls.Clear();
                     if (obj is System.Windows.Window)
                     {
                         Window window = obj as Window;
+                        // The hook marks WM_CLOSE as handled, so it comes off before Close. A window
+                        // closed by an earlier load has no source left.
+                        HwndSource.FromHwnd(new WindowInteropHelper(window).Handle)?.RemoveHook(WndProc);
                         window.Close();
                     }
 
