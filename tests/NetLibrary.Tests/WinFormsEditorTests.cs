@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -19,6 +18,8 @@ namespace NetLibrary.Tests
     {
         private const int WM_MOUSEMOVE = 0x0200, WM_LBUTTONDOWN = 0x0201, WM_LBUTTONUP = 0x0202, VK_CONTROL = 0x11;
         private const string FormsAssembly = ", System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
+        // By full path: Compiler, under test beside these tests, changes the current directory.
+        private static readonly string SampleForm = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleForm.resx");
 
         [DllImport("user32.dll")]
         private static extern void PlayMouse(int message, int x, int y, IntPtr hwnd);
@@ -66,7 +67,7 @@ namespace NetLibrary.Tests
 
         private void LoadSampleForm()
         {
-            Assert.True(Load(File.ReadAllBytes("SampleForm.resx"), true), editor.Error);
+            Assert.True(Load(File.ReadAllBytes(SampleForm), true), editor.Error);
         }
 
         private Control Find(string name)
@@ -96,21 +97,15 @@ namespace NetLibrary.Tests
         [InlineData(false)]
         public void LoadingBuildsTheFormAndSelectsIt(bool resx)
         {
-            byte[] data = File.ReadAllBytes("SampleForm.resx");
+            string file = SampleForm;
             if (!resx)
             {
-                // The same form compiled to .resources, as resgen does.
-                var stream = new MemoryStream();
-                using (var reader = new ResXResourceReader("SampleForm.resx"))
-                using (var writer = new ResourceWriter(stream))
-                {
-                    foreach (DictionaryEntry entry in reader)
-                        writer.AddResource((string)entry.Key, entry.Value);
-                }
-                data = stream.ToArray();
+                // The same form compiled to .resources by NetLibrary's generate task.
+                Assert.Equal(0, ProgramTests.Run(out _, out _, "generate", file));
+                file = Path.ChangeExtension(SampleForm, ".resources");
             }
 
-            Assert.True(Load(data, resx), editor.Error);
+            Assert.True(Load(File.ReadAllBytes(file), resx), editor.Error);
 
             Form host = container.Controls.OfType<Form>().Single();
             Assert.Equal("Sample", host.Text);
