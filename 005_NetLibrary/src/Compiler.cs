@@ -64,7 +64,8 @@ namespace NetLibrary
 
         private void AddFile(System.Reflection.Emit.ModuleBuilder module, string fileName)
         {
-            FileStream stream = new FileStream(fileName, FileMode.Open);
+            // Read whole, so the file is only read and is not held open until the assembly is saved.
+            Stream stream = new MemoryStream(File.ReadAllBytes(fileName));
             string file = Path.GetFileName(fileName);
             // Embedded under its bare file name, e.g. dir\logo.png becomes "logo.png".
             module.DefineManifestResource(file, stream, ResourceAttributes.Public);
@@ -96,6 +97,8 @@ namespace NetLibrary
               string dir, string fileNames, string keyFileName, string keyPassword, bool delaySign, bool privateResources)
         {
             error = "";
+            // Restored on every return, also when a step below throws while another folder is current.
+            string currentDir = Directory.GetCurrentDirectory();
 
             try
             {
@@ -110,9 +113,8 @@ namespace NetLibrary
                     if (File.Exists(keyFileName))
                     {
                         string extension = Path.GetExtension(keyFileName);
-                        // The comparison is case-sensitive, so ".PFX" is read as a raw key-pair
-                        // blob.
-                        if (extension == ".pfx")
+                        // The comparison ignores case, as the one for ".resources" below does.
+                        if (string.Compare(extension, ".pfx", true) == 0)
                         {
                             assemblyInfo.Flags = AssemblyNameFlags.PublicKey;
                             assemblyInfo.KeyPair = GetStrongNameKeyPairFromPfx(keyFileName, keyPassword);
@@ -132,7 +134,6 @@ namespace NetLibrary
                 }
 
                 // Create assembly
-                string currentDir = Directory.GetCurrentDirectory();
                 // outputFileName must include a directory. The module gets only a bare file name,
                 // so the process switches to that folder while it is defined.
                 Directory.SetCurrentDirectory(Path.GetDirectoryName(outputFileName));
@@ -174,6 +175,7 @@ namespace NetLibrary
             }
             catch (Exception ex)
             {
+                Directory.SetCurrentDirectory(currentDir);
                 error = ex.Message ;
                 return 1;
             }

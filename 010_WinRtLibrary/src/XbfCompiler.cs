@@ -14,10 +14,10 @@ namespace WinRtLibrary
     {
         public bool CompileFiles(string[] xamlFiles, string[] xbfFiles)
         {
+            var inputStreams = new List<IRandomAccessStream>();
+            var outputStreams = new List<IRandomAccessStream>();
             try
             {
-                var inputStreams = new List<IRandomAccessStream>();
-                var outputStreams = new List<IRandomAccessStream>();
                 for(int i=0;i<xamlFiles.Length;++i)
                 {
                     var xamlFile = xamlFiles[i];
@@ -30,13 +30,19 @@ namespace WinRtLibrary
                 if(inputStreams.Count==0)
                     return false;
 
-                XamlBinaryWriter.Write(inputStreams, outputStreams, new XamlMetadataProvider());
-
-                return true;
+                // Line numbers start at 1, so 0 means that no input had an error.
+                return XamlBinaryWriter.Write(inputStreams, outputStreams, new XamlMetadataProvider()).LineNumber == 0;
             }
             catch(Exception)
             {
                 return false;
+            }
+            finally
+            {
+                foreach (var stream in inputStreams)
+                    stream.Dispose();
+                foreach (var stream in outputStreams)
+                    stream.Dispose();
             }
         }
 

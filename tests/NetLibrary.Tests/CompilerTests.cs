@@ -95,6 +95,12 @@ namespace NetLibrary.Tests
             Assert.Equal(1, ProgramTests.Run(out _, out error, "compile", "App.resources", Output, "fi", "1.0.0.0", dir, "App.fi.resources", Path.Combine(dir, "missing.snk")));
             Assert.Equal("Key file not found file", error.Trim());
             Assert.False(File.Exists(Output));
+
+            // A missing listed file fails the compile and leaves the current folder as it was.
+            string current = Directory.GetCurrentDirectory();
+            Assert.Equal(1, ProgramTests.Run(out _, out error, "compile", "App.resources", Output, "fi", "1.0.0.0", dir, "App.fi.resources;missing.txt"));
+            Assert.Contains("missing.txt", error);
+            Assert.Equal(current, Directory.GetCurrentDirectory());
         }
     }
 }

@@ -27,7 +27,8 @@ namespace NetLibrary.Tests
         [DllImport("user32.dll")]
         private static extern void PlayKey(int virtualKey, int down);
 
-        private readonly Form window = new Form { Width = 640, Height = 480 };
+        // Away from the screen's origin, so that screen and window points differ.
+        private readonly Form window = new Form { Width = 640, Height = 480, StartPosition = FormStartPosition.Manual, Location = new Point(200, 100) };
         private readonly WinFormsEditor editor = new WinFormsEditor();
         private readonly Control container;
         private readonly List<string> events = new List<string>();
@@ -161,6 +162,39 @@ namespace NetLibrary.Tests
 
             var menu = (MenuStrip)Find("menuStrip1");
             Assert.Equal(new[] { "File", "Edit" }, menu.Items.Cast<ToolStripItem>().Select(item => item.Text));
+
+            // A second form with the same names gets its own items.
+            string second = System.Text.Encoding.UTF8.GetString(stream.ToArray()).Replace(">File<", ">Tiedosto<");
+            Assert.True(Load(System.Text.Encoding.UTF8.GetBytes(second), true), editor.Error);
+            Assert.True(editor.SetCollection("menuStrip1", "Items", "AddRange", "", "fileToolStripMenuItem"));
+            Assert.Equal(new[] { "Tiedosto" }, ((MenuStrip)Find("menuStrip1")).Items.Cast<ToolStripItem>().Select(item => item.Text));
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void ToolStripOnTheFormStaysThereWithItsItems(bool withMenu)
+        {
+            var stream = new MemoryStream();
+            using (var writer = new ResXResourceWriter(stream))
+            {
+                if (withMenu)
+                {
+                    writer.AddResource(">>menuStrip1.Type", "System.Windows.Forms.MenuStrip" + FormsAssembly);
+                    writer.AddResource(">>menuStrip1.Parent", "$this");
+                }
+                writer.AddResource(">>toolStrip1.Type", "System.Windows.Forms.ToolStrip" + FormsAssembly);
+                writer.AddResource(">>toolStrip1.Parent", "$this");
+                writer.AddResource(">>saveToolStripButton.Type", "System.Windows.Forms.ToolStripButton" + FormsAssembly);
+                writer.AddResource("saveToolStripButton.Text", "Save");
+                writer.AddResource(">>$this.Type", "System.Windows.Forms.Form" + FormsAssembly);
+            }
+            Assert.True(Load(stream.ToArray(), true), editor.Error);
+
+            var toolStrip = (ToolStrip)Find("toolStrip1");
+            Assert.Same(container.Controls.OfType<Form>().Single(), toolStrip.Parent);
+            Assert.True(editor.SetCollection("toolStrip1", "Items", "AddRange", "", "saveToolStripButton"));
+            Assert.Equal(new[] { "Save" }, toolStrip.Items.Cast<ToolStripItem>().Select(item => item.Text));
         }
 
         [Fact]
@@ -178,6 +212,22 @@ namespace NetLibrary.Tests
             PlayKey(VK_CONTROL, 1);
             Drag(button, new Point(10, 10), new Size(3, 5));
             Assert.Equal("Move button1 206 129", events.Last());
+
+            // A message for a window that is no control finds the control under its screen point.
+            Point screen = Find("label1").PointToScreen(new Point(2, 2));
+            PlayMouse(WM_LBUTTONDOWN, screen.X, screen.Y, IntPtr.Zero);
+            PlayMouse(WM_LBUTTONUP, screen.X, screen.Y, IntPtr.Zero);
+            Assert.Equal("Select label1", events.Last());
+        }
+
+        [Fact]
+        public void LoadingAgainReplacesTheMouseHook()
+        {
+            LoadSampleForm();
+            LoadSampleForm();
+
+            Drag(Find("button1"), new Point(10, 10), new Size(8, 0));
+            Assert.Equal(new[] { "Select HostControl", "Select HostControl", "Select button1", "Move button1 195 116" }, events);
         }
 
         [Fact]
@@ -214,6 +264,15 @@ namespace NetLibrary.Tests
             Assert.Equal("Resize button1 93 36", events.Last());
             Assert.Equal(new Size(93, 36), button.Size);
             Assert.Equal(new Point(187, 116), button.Location);
+
+            // Then the top left tracker, by -20, -10 from 187, 116 to 167, 106, which snaps to
+            // 168, 104: the new size counts from the size that the first drag left.
+            tracker = container.GetChildAtPoint(container.PointToClient(button.PointToScreen(Point.Empty)));
+            Mouse(WM_LBUTTONDOWN, tracker, center);
+            Mouse(WM_MOUSEMOVE, tracker, center - new Size(20, 10));
+            Mouse(WM_LBUTTONUP, tracker, center - new Size(20, 10));
+
+            Assert.Equal(new Rectangle(168, 104, 112, 48), button.Bounds);
         }
     }
 }

@@ -13,13 +13,18 @@ namespace NetLibrary.Tests
         public XbfCompilerTests()
         {
             Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "a.xaml"), "<Page x:Uid=\"a\"/>");
-            File.WriteAllText(Path.Combine(dir, "b.xaml"), "<Page x:Uid=\"b\"/>");
+            File.WriteAllText(Path.Combine(dir, "a.xaml"), Page("a"));
+            File.WriteAllText(Path.Combine(dir, "b.xaml"), Page("b"));
         }
 
         public void Dispose()
         {
             Directory.Delete(dir, true);
+        }
+
+        private static string Page(string uid)
+        {
+            return "<Page xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\" x:Uid=\"" + uid + "\"/>";
         }
 
         private string In(string name)
@@ -31,7 +36,10 @@ namespace NetLibrary.Tests
         public void CompileFileWritesTheOutput()
         {
             Assert.True(compiler.CompileFile(In("a.xaml"), In("a.xbf")));
-            Assert.Equal("<Page x:Uid=\"a\"/>", File.ReadAllText(In("a.xbf")));
+            Assert.Equal(Page("a"), File.ReadAllText(In("a.xbf")));
+
+            File.WriteAllText(In("c.xaml"), "<Page>");
+            Assert.False(compiler.CompileFile(In("c.xaml"), In("c.xbf")));
         }
 
         [Fact]
@@ -40,7 +48,7 @@ namespace NetLibrary.Tests
             Assert.True(compiler.CompileFiles(new[] { In("a.xaml"), In("missing.xaml"), In("b.xaml") }, new[] { In("a.xbf"), In("missing.xbf"), In("b.xbf") }));
             Assert.True(File.Exists(In("a.xbf")));
             Assert.False(File.Exists(In("missing.xbf")));
-            Assert.Equal("<Page x:Uid=\"b\"/>", File.ReadAllText(In("b.xbf")));
+            Assert.Equal(Page("b"), File.ReadAllText(In("b.xbf")));
 
             Assert.False(compiler.CompileFiles(new[] { In("missing.xaml") }, new[] { In("missing.xbf") }));
             Assert.False(File.Exists(In("missing.xbf")));

@@ -49,10 +49,13 @@ namespace NetLibrary
         /// <summary>
         /// Called only for references the runtime cannot find itself. It probes the target
         /// assembly's directory for the simple name, first as .dll and then as .exe. Returning null
-        /// lets resolution fail as usual.
+        /// lets resolution fail as usual, also before AssemblyFileName has been set.
         /// </summary>
         Assembly ResolveAssembly(object sender, ResolveEventArgs args)
         {
+            if (assemblyDir == null)
+                return null;
+
             string path = Path.Combine(assemblyDir, new AssemblyName(args.Name).Name + ".dll");
             if(File.Exists(path))
                 return Assembly.LoadFrom(path);
@@ -166,6 +169,7 @@ namespace NetLibrary
         public int ProcessAssemblyFile(string assemblyFileName, string dumpFileName)
         {
             Error = "";
+            XmlTextWriter xml = null;
              
             try
             {			
@@ -175,7 +179,7 @@ namespace NetLibrary
                     dumpFileName = Path.ChangeExtension(assemblyFileName, ".xml");
                 }
 
-                XmlTextWriter xml = GetXml(dumpFileName);
+                xml = GetXml(dumpFileName);
 
                 xml.WriteStartDocument();
                 xml.WriteStartElement("bamls");
@@ -220,6 +224,8 @@ namespace NetLibrary
             }                               
             catch (Exception ex)
             {
+                if (xml != null)
+                    xml.Close();
                 Error = ex.Message;
                 return 1;
             }
@@ -235,6 +241,7 @@ namespace NetLibrary
         public int ProcessBamlFile(string bamlFile, string translationFileName = "")
         {            
             Error = "";
+            XmlTextWriter xml = null;
 
             try
             {
@@ -243,13 +250,13 @@ namespace NetLibrary
                     translationFileName = Path.ChangeExtension(bamlFile, ".xml");
                 }
 
-                XmlTextWriter xml = GetXml(translationFileName);
+                xml = GetXml(translationFileName);
 
                 xml.WriteStartDocument();
                 xml.WriteStartElement("baml");
                 xml.WriteAttributeString("name", bamlFile);
 
-                using (FileStream source = new FileStream(bamlFile, FileMode.Open))
+                using (FileStream source = new FileStream(bamlFile, FileMode.Open, FileAccess.Read))
                 {
                     ProcessResource(xml, source, this.reflection);
                 }
@@ -260,6 +267,8 @@ namespace NetLibrary
             }
             catch (Exception ex)
             {
+                if (xml != null)
+                    xml.Close();
                 Error = ex.Message;
                 return 1;
             }            
@@ -275,11 +284,11 @@ namespace NetLibrary
             Error = "";
             try
             {
-                using (FileStream tsource = new FileStream(translationFileName, FileMode.Open))
+                using (FileStream tsource = new FileStream(translationFileName, FileMode.Open, FileAccess.Read))
                 {
                     using (XmlReader reader = XmlReader.Create(tsource))
                     {
-                        using (FileStream source = new FileStream(inputBamlFile, FileMode.Open))
+                        using (FileStream source = new FileStream(inputBamlFile, FileMode.Open, FileAccess.Read))
                         {
                             using (FileStream target = new FileStream(outputBamlFile, FileMode.Create))
                             {
@@ -312,9 +321,10 @@ namespace NetLibrary
                                         }
 
                                         // Moves into the element's content. Only a text node is
-                                        // used. At end of file Value is empty, so the item is
-                                        // dropped below.
-                                        if (!reader.Read() || reader.NodeType == XmlNodeType.Text)
+                                        // used. An empty element has no content to move into. At
+                                        // end of file Value is empty, so the item is dropped below.
+                                        reader.MoveToElement();
+                                        if (!reader.IsEmptyElement && (!reader.Read() || reader.NodeType == XmlNodeType.Text))
                                         {
                                             string text = reader.Value;
                                             // An empty text is never written back, so clearing an

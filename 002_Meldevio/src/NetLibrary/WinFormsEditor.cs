@@ -86,17 +86,17 @@ namespace NetLibrary
         /// </summary>
         public void CauseSelectEvent()
         {
-            Select.Invoke("");
+            Select?.Invoke("");
         }
 
         public void CauseMoveEvent()
         {
-            Move.Invoke("", 0, 0);
+            Move?.Invoke("", 0, 0);
         }
 
         public void CauseResizeEvent()
         {
-            Resize.Invoke("", 0, 0);
+            Resize?.Invoke("", 0, 0);
         }
 
         /// <summary>

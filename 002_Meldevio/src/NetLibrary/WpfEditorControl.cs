@@ -25,6 +25,7 @@ namespace NetLibrary
         private const int WM_NCRBUTTONUP = 0x00A5;
         private const int WM_NCHITTEST = 0x0084;
         private const int WM_CLOSE = 0x0010;
+        private const int HTCLIENT = 1;
         private const int SC_MINIMIZE = 0xF020;
         private const int SC_MAXIMIZE = 0xF030;
         private const int SC_MOVE = 0xF010;
@@ -36,9 +37,9 @@ namespace NetLibrary
         }
 
         /// <summary>
-        /// Hook on the reparented WPF window: swallows right-clicks on the non-client area, hit
-        /// tests, close requests and the maximize, minimize and move system commands so the
-        /// embedded window stays put.
+        /// Hook on the reparented WPF window: swallows right-clicks on the non-client area, close
+        /// requests and the maximize, minimize and move system commands, and answers every hit
+        /// test with the client area, so the embedded window stays put and still gets the mouse.
         /// </summary>
         private IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled)
         {
@@ -52,6 +53,7 @@ namespace NetLibrary
                 int y = (short)(lParam.ToInt32() >> 16);
                 PointToClient(new System.Drawing.Point(x, y));
                 handled = true;
+                return new IntPtr(HTCLIENT);
             }
             else if (msg == WM_SYSCOMMAND)
             {

@@ -215,6 +215,8 @@ namespace Meldevio.WindowsForms.Editor
 			int result = gridSize * z;
 			if (residual > gridSize / 2)
 				result += gridSize;
+			else if (residual < -gridSize / 2)
+				result -= gridSize;
 			return result;
 		}
 
@@ -336,7 +338,7 @@ namespace Meldevio.WindowsForms.Editor
 
 		private Control FindControlAtScreenPosition(Control form, Drawing.Point p)
 		{
-			if (!form.Bounds.Contains(p))
+			if (!form.RectangleToScreen(form.ClientRectangle).Contains(p))
 				return null;
 
 			Control control = form;
@@ -413,6 +415,11 @@ namespace Meldevio.WindowsForms.Editor
 					}
 					else if (e.MessageType == MouseMessage.LButtonUp)
 					{
+						if (selectControl != null)
+						{
+							selectControlPos = selectControl.Location;
+							selectControlSize = selectControl.Size;
+						}
 						ShowTrackers();
 						activeTracker = null;
 					}
@@ -865,36 +872,26 @@ namespace Meldevio.WindowsForms.Editor
 
 		public void LoadResx(string fileName)
 		{
-			LoadResx(new FileStream(fileName, FileMode.Open));
+			using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+				LoadResx(stream);
 		}
 
 		public void LoadResx(Stream stream)
 		{
-			try
-			{
-				var resxReader = new ResXResourceReader(stream);
-				LoadReader(resxReader);
-			}
-			catch
-			{
-			}
+			var resxReader = new ResXResourceReader(stream);
+			LoadReader(resxReader);
 		}
 
 		public void LoadResources(string fileName)
 		{
-			LoadResources(new FileStream(fileName, FileMode.Open));
+			using (var stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+				LoadResources(stream);
 		}
 
 		public void LoadResources(Stream stream)
 		{
-			try
-			{
-				var resourceReader = new DeserializingResourceReader(stream);
-				LoadReader(resourceReader);
-			}
-			catch
-			{
-			}
+			var resourceReader = new DeserializingResourceReader(stream);
+			LoadReader(resourceReader);
 		}
 
 		public void SelectControl(string controlName)
@@ -986,6 +983,7 @@ namespace Meldevio.WindowsForms.Editor
 			string mainMenuName = "";
 
 			list.Clear();
+			this.components.Clear();
 			// First read all components
 			foreach (DictionaryEntry de in reader)
 			{
@@ -1030,10 +1028,13 @@ namespace Meldevio.WindowsForms.Editor
 				}
 			}
 
+			// Tool strip items have no parent entry; controls such as a ToolStrip on the form keep
+			// theirs, and with no menu strip the items stay on the form
 			foreach (DictionaryEntry de in components)
 			{
 				ResxComponent component = (ResxComponent)de.Value;
-				if (component.parentName == null && component.type.IndexOf("System.Windows.Forms.ToolStrip") == 0)
+				if (component.parentName == null && mainMenuName != "" && component.type.IndexOf("System.Windows.Forms.ToolStrip") == 0
+					&& !typeof(Control).IsAssignableFrom(Type.GetType(component.type)))
 					component.parentName = mainMenuName;
 			}
 
@@ -1089,6 +1090,8 @@ namespace Meldevio.WindowsForms.Editor
 			Controls.Add(host);
 			InitializeControl(host);
 
+			if (InputHookHelper != null)
+				InputHookHelper.Dispose();
 			InputHookHelper = new InputHookHelper();
 			InputHookHelper.MouseMessage += new EventHandler<MouseMessageEventArgs>(ProcessMouse);
 			InputHookHelper.InstallHooks();

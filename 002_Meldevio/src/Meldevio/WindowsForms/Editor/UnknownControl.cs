@@ -31,7 +31,14 @@ namespace Meldevio.WindowsForms.Editor
             // The fill is drawn first so the text and border draw over it.
             e.Graphics.FillRectangle(brush3, rect);
             e.Graphics.DrawString(String.Format("Unknown component: {0}", this.TypeName), font, brush1, 0, 0);
-            e.Graphics.DrawRectangle(new Pen(brush2), rect);
+            Pen pen = new Pen(brush2);
+            e.Graphics.DrawRectangle(pen, rect);
+
+            pen.Dispose();
+            brush3.Dispose();
+            brush2.Dispose();
+            brush1.Dispose();
+            font.Dispose();
         }
         public string TypeName
         {
