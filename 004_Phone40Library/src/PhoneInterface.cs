@@ -90,7 +90,7 @@ namespace Phone40Library
                     app = device.GetApplication(guidVal);
                     app.Uninstall();
                 }
-                app = device.InstallApplication(guidVal, guidVal, "", "", xapFile);
+                app = device.InstallApplication(guidVal, guidVal, genre, "", xapFile);
                 app.Launch();
 
                 return "";

@@ -18,7 +18,7 @@ namespace Meldevio.AspNet
 
 		public static IActionResult GetImage(this ControllerBase controller, string webRootPath, string name)
         {
-			string extLower = Path.GetExtension(name).Replace(".", "");
+			string extLower = Path.GetExtension(name).Replace(".", "").ToLowerInvariant();
 			if (extLower == "")
 			{
 				extLower = "png";

@@ -4,6 +4,10 @@ using System.IO;
 using System.Resources;
 using Xunit;
 
+// Run swaps the process's console writers and Compiler changes its current folder, so the test
+// classes run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace NetLibrary.Tests
 {
     public class ProgramTests

@@ -18,7 +18,7 @@ namespace NetLibrary.Tests
     {
         private const int WM_MOUSEMOVE = 0x0200, WM_LBUTTONDOWN = 0x0201, WM_LBUTTONUP = 0x0202, VK_CONTROL = 0x11;
         private const string FormsAssembly = ", System.Windows.Forms, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089";
-        // By full path: Compiler, under test beside these tests, changes the current directory.
+        // By full path, so that it does not depend on the current directory.
         private static readonly string SampleForm = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "SampleForm.resx");
 
         [DllImport("user32.dll")]
@@ -187,6 +187,8 @@ namespace NetLibrary.Tests
                 writer.AddResource(">>toolStrip1.Parent", "$this");
                 writer.AddResource(">>saveToolStripButton.Type", "System.Windows.Forms.ToolStripButton" + FormsAssembly);
                 writer.AddResource("saveToolStripButton.Text", "Save");
+                // A resource without a dot belongs to no component.
+                writer.AddResource("Title", "Tools");
                 writer.AddResource(">>$this.Type", "System.Windows.Forms.Form" + FormsAssembly);
             }
             Assert.True(Load(stream.ToArray(), true), editor.Error);

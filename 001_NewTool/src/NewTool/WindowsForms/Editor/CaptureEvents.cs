@@ -41,7 +41,7 @@ namespace NewTool.WindowsForms.Editor
                 if (vKey == VK_LEFT || vKey == VK_UP || 
                     vKey == VK_RIGHT || vKey == VK_DOWN)
                 {
-                    KeyMessageReceived(msg, vKey);
+                    KeyMessageReceived?.Invoke(msg, vKey);
                 }
             }
             else if (IsMouseMessage(msg.Msg))

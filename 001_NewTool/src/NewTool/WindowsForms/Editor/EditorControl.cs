@@ -485,17 +485,17 @@ namespace NewTool.WindowsForms.Editor
             info = current.GetType().GetProperty(propertyNames[i]);
             if (info == null)
             {                
-                if (Char.IsDigit(propertyName[propertyName.Length - 1]))
+                if (Char.IsDigit(propertyNames[i][propertyNames[i].Length - 1]))
                 {
-                    string s = propertyName;
+                    string s = propertyNames[i];
                     while (Char.IsDigit(s[s.Length - 1]))
                     {
                         s = s.Remove(s.Length - 1, 1);
                     }
                     index = Convert.ToInt32(
-                        propertyName.Substring(s.Length,
-                        propertyName.Length - s.Length), 10);
-                    info = component.GetType().GetProperty(s);
+                        propertyNames[i].Substring(s.Length,
+                        propertyNames[i].Length - s.Length), 10);
+                    info = current.GetType().GetProperty(s);
                     if (info == null)
                         return;
                 }
@@ -537,8 +537,9 @@ namespace NewTool.WindowsForms.Editor
 
         string ParseName(string value)
         {
-            int index = value.IndexOf('.');            
-            return value.Substring(0, index);
+            int index = value.IndexOf('.');
+            // A name without a dot names no property
+            return index < 0 ? value : value.Substring(0, index);
         }
 
         string ParseProperty(string value)
@@ -629,7 +630,8 @@ namespace NewTool.WindowsForms.Editor
 
         public void LoadResx(string fileName)
         {
-            this.LoadResx(new System.IO.FileStream(fileName, System.IO.FileMode.Open));
+            using (var stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                this.LoadResx(stream);
         }
 
         public void LoadResx(System.IO.Stream stream)
@@ -640,7 +642,8 @@ namespace NewTool.WindowsForms.Editor
 
         public void LoadResources(string fileName)
         {
-            this.LoadResources(new System.IO.FileStream(fileName, System.IO.FileMode.Open));
+            using (var stream = new System.IO.FileStream(fileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
+                this.LoadResources(stream);
         }
 
         public void LoadResources(System.IO.Stream stream)
@@ -755,6 +758,7 @@ namespace NewTool.WindowsForms.Editor
             List<ResxComponent> list = new List<ResxComponent>();
             string menu = "";
             list.Clear();
+            this.components.Clear();
             
             foreach (DictionaryEntry resource in reader)
             {
@@ -799,9 +803,12 @@ namespace NewTool.WindowsForms.Editor
             foreach (DictionaryEntry entry in components)
             {                
                 ResxComponent component = (ResxComponent)entry.Value;
-                if (component.parentName == null)
+                // Only tool strip items have no parent entry: a ToolStrip on the form keeps it, and
+                // with no menu strip the items stay on the form.
+                if (component.parentName == null && menu != "")
                 {
-                    if (component.type.IndexOf("System.Windows.Forms.ToolStrip") == 0)
+                    if (component.type.IndexOf("System.Windows.Forms.ToolStrip") == 0 &&
+                        !typeof(Control).IsAssignableFrom(Type.GetType(component.type)))
                         component.parentName = menu;
                 }
             }
@@ -869,6 +876,8 @@ namespace NewTool.WindowsForms.Editor
             this.Controls.Add(this.host);
 
             InitializeControl(this.host);
+            if (this.CapturedEvents != null)
+                Application.RemoveMessageFilter(this.CapturedEvents);
             this.CapturedEvents = new CaptureEvents();            
             this.CapturedEvents.KeyMessageReceived += new CaptureEvents.KeyEvent(HandleKeyEvent);
             Application.AddMessageFilter(this.CapturedEvents);

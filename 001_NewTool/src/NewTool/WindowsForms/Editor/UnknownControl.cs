@@ -24,7 +24,13 @@ namespace NewTool.WindowsForms.Editor
                 font,
                 solidBrush,
                 0.0f, 0.0f);
-            e.Graphics.DrawRectangle(new Pen(grayBrush), rectangle);
+            Pen pen = new Pen(grayBrush);
+            e.Graphics.DrawRectangle(pen, rectangle);
+            pen.Dispose();
+            bkgBrush.Dispose();
+            grayBrush.Dispose();
+            solidBrush.Dispose();
+            font.Dispose();
         }
         
         public string TypeName

@@ -755,13 +755,13 @@ namespace Meldevio.WindowsForms.Editor
 			propertyInfo = val.GetType().GetProperty(properties[i]);
 			if (propertyInfo == null)
 			{
-				if (Char.IsDigit(propertyName[propertyName.Length - 1]))
+				if (Char.IsDigit(properties[i][properties[i].Length - 1]))
 				{
-					string p = propertyName;
+					string p = properties[i];
 					while (Char.IsDigit(p[p.Length - 1]))
 						p = p.Remove(p.Length - 1, 1);
-					index = System.Convert.ToInt32(propertyName.Substring(p.Length, propertyName.Length - p.Length), 10);
-					propertyInfo = component.GetType().GetProperty(p);
+					index = System.Convert.ToInt32(properties[i].Substring(p.Length, properties[i].Length - p.Length), 10);
+					propertyInfo = val.GetType().GetProperty(p);
 					if (propertyInfo == null)
 						return;
 				}
@@ -790,7 +790,8 @@ namespace Meldevio.WindowsForms.Editor
 		string ParseName(string value)
 		{
 			int i = value.IndexOf('.');
-			return value.Substring(0, i);
+			// A name without a dot names no property
+			return i < 0 ? value : value.Substring(0, i);
 		}
 
 		string ParseProperty(string value)

@@ -6,6 +6,7 @@ namespace NewTool.WindowsForms.Editor
     internal class CaptureMouseEvents : IMessageFilter
     {
         private nint ownerWindow;
+        private int[] messages;
 
         private const int WM_LMOUSEDOWN = 0x201;
         private const int WM_LMOUSEUP = 0x202;
@@ -19,12 +20,13 @@ namespace NewTool.WindowsForms.Editor
         public CaptureMouseEvents(nint handle, int[] messages)
         {
             this.ownerWindow = handle;
+            this.messages = messages;
         }
 
         private bool IsMouseMessage(int message)
         {
-            // Only left-button presses and releases pass this check.
-            return message == WM_LMOUSEDOWN || message == WM_LMOUSEUP;
+            // Only the messages that the filter was built with pass this check.
+            return Array.IndexOf(messages, message) >= 0;
         }
 
         /// <summary>
