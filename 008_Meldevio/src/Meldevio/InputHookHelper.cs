@@ -131,10 +131,13 @@ namespace Meldevio
     {
       if (nCode >= 0)
       {
+        // wParam holds the key code. Bit 31 of lParam is set when the key is released and bit 29
+        // while Alt is held, which give the WM_KEYUP and WM_SYSKEYDOWN kinds.
+        long flags = lParam.ToInt64();
         KeyboardMessage?.Invoke(
           this,
           new KeyboardMessageEventArgs(
-            (KeyboardMessage)(uint)wParam, lParam
+            (KeyboardMessage)(0x0100 + ((flags >> 31) & 1) + ((flags >> 29) & 1) * 4), lParam
           )
         );
       }

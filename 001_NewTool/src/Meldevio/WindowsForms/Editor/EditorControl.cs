@@ -247,6 +247,8 @@ namespace Meldevio.WindowsForms.Editor
 
 			if (mod > (GridSize / 2)) {
 				snapValue += GridSize;
+			} else if (mod < -(GridSize / 2)) {
+				snapValue -= GridSize;
 			}
 
 			return snapValue;
@@ -478,7 +480,7 @@ namespace Meldevio.WindowsForms.Editor
 
 		private Control FindControlAtScreenPosition(Control form, Point p)
 		{
-			if (!form.Bounds.Contains(p)) {
+			if (!form.RectangleToScreen(form.ClientRectangle).Contains(p)) {
 				return null;
 			}
 
@@ -903,15 +905,16 @@ namespace Meldevio.WindowsForms.Editor
 			if( propertyInfo == null ) {
 
 				//  Column3 -> Column0
-				if( Char.IsDigit( propertyName[ propertyName.Length - 1 ] ) ) {
-					String propName = propertyName;
+				String lastName = sections[ sections.Length - 1 ];
+				if( Char.IsDigit( lastName[ lastName.Length - 1 ] ) ) {
+					String propName = lastName;
 
 					while( Char.IsDigit( propName[ propName.Length - 1 ] ) )
 						propName = propName.Remove( propName.Length - 1, 1);
 
-					arrayIndex = Convert.ToInt32( propertyName.Substring( propName.Length , propertyName.Length - propName.Length ), 10 );
+					arrayIndex = Convert.ToInt32( lastName.Substring( propName.Length , lastName.Length - propName.Length ), 10 );
 
-					propertyInfo = component.GetType().GetProperty( propName );
+					propertyInfo = obj.GetType().GetProperty( propName );
 					if( propertyInfo == null )
 						return;
 				} else
@@ -946,7 +949,8 @@ namespace Meldevio.WindowsForms.Editor
 		private string ParseName(string value)
 		{
 			int pos = value.IndexOf('.');
-			return value.Substring(0, pos);
+			// A name without a dot names no property
+			return pos < 0 ? value : value.Substring(0, pos);
 		}
 
 		private string ParseProperty(string value)
@@ -1036,28 +1040,26 @@ namespace Meldevio.WindowsForms.Editor
 
 		public void LoadResx(string fileName)
 		{
-			LoadResx(new FileStream (fileName, FileMode.Open));
+			using (FileStream stream = new FileStream (fileName, FileMode.Open, FileAccess.Read)) {
+				LoadResx(stream);
+			}
 		}
 
 		public void LoadResx(Stream stream)
 		{
-			try {
-				LoadReader(new ResXResourceReader(stream));
-			} catch {
-			}
+			LoadReader(new ResXResourceReader(stream));
 		}
 
 		public void LoadResources(string fileName)
 		{
-			LoadResources(new FileStream (fileName, FileMode.Open));
+			using (FileStream stream = new FileStream (fileName, FileMode.Open, FileAccess.Read)) {
+				LoadResources(stream);
+			}
 		}
 
 		public void LoadResources(Stream stream)
 		{
-			try {
-				LoadReader(new ResourceReader(stream));
-			} catch {
-			}
+			LoadReader(new ResourceReader(stream));
 		}
 
 		public void SelectControl(string controlName)
@@ -1204,7 +1206,10 @@ namespace Meldevio.WindowsForms.Editor
 			foreach (DictionaryEntry entry in hash) {
 				ResxComponent component = (ResxComponent)entry.Value;
 
-				if (component.parentName == null && component.type.IndexOf( "System.Windows.Forms.ToolStrip" ) == 0) {
+				// Only tool strip items have no parent entry: a ToolStrip on the form keeps it, and
+				// with no menu strip the items stay on the form.
+				if (component.parentName == null && menuStripName != "" && component.type.IndexOf( "System.Windows.Forms.ToolStrip" ) == 0 &&
+					!typeof(Control).IsAssignableFrom(Type.GetType(component.type))) {
 					component.parentName = menuStripName;
 				}
 			}
@@ -1249,6 +1254,7 @@ namespace Meldevio.WindowsForms.Editor
 
 			if (host != null) {
 				Controls.Remove(host);
+				host.Dispose();
 			}
 
 			host = null;
@@ -1284,6 +1290,9 @@ namespace Meldevio.WindowsForms.Editor
 			CapturedEvents.MouseMessageReceived += new CaptureEvents.MouseEvent(HandleCapturedMouseEvent);
 			CapturedEvents.KeyMessageReceived += new CaptureEvents.KeyEvent(HandleKeyEvent);
 
+			if (this.InputHookHelper != null) {
+				this.InputHookHelper.Dispose();
+			}
 			this.InputHookHelper = new InputHookHelper();
 			this.InputHookHelper.KeyboardMessage += this.ProcessKey;
 			this.InputHookHelper.MouseMessage += this.ProcessMouse;

@@ -849,7 +849,10 @@ namespace NewTool.WindowsForms.Editor
 
             // Remove previous content
             if (this.host != null)
+            {
                 this.Controls.Remove(this.host);
+                this.host.Dispose();
+            }
             this.host = null;
 
             foreach (DictionaryEntry entry in components)

@@ -1070,7 +1070,10 @@ namespace Meldevio.WindowsForms.Editor
 			reader.Close();
 
 			if (host != null)
+			{
 				Controls.Remove(host);
+				host.Dispose();
+			}
 			host = null;
 			foreach (DictionaryEntry de in components)
 			{

@@ -300,6 +300,8 @@ namespace Meldevio.WindowsForms.Editor
 			int snappedValue = gridSize * numberOfGridLines;
 			if (remainder > gridSize/2)						// Go to the next grid line
 				snappedValue += gridSize;
+			else if (remainder < -gridSize/2)				// Or to the previous one below zero
+				snappedValue -= gridSize;
 
 			return snappedValue;
 		}
@@ -469,7 +471,7 @@ namespace Meldevio.WindowsForms.Editor
 		/// <returns>Control contained in the position.</returns>
 		private Control FindControlAtScreenPosition(Control form, Point p)
 		{
-			if (!form.Bounds.Contains(p))
+			if (!form.RectangleToScreen(form.ClientRectangle).Contains(p))
 				return null;
 
 			Control currentControl = form;
@@ -935,15 +937,15 @@ namespace Meldevio.WindowsForms.Editor
 			prop = subComponent.GetType().GetProperty(list[i]);
 			if (prop == null)
 			{
-				if (char.IsDigit(propertyName[propertyName.Length - 1]))
+				if (char.IsDigit(list[i][list[i].Length - 1]))
 				{
-					string newName = propertyName;
+					string newName = list[i];
 					while (char.IsDigit(newName[newName.Length - 1]))
 						newName = newName.Remove(newName.Length - 1, 1);
 
-					listboxIndex = Convert.ToInt32(propertyName.Substring(newName.Length, propertyName.Length - newName.Length), 10);
+					listboxIndex = Convert.ToInt32(list[i].Substring(newName.Length, list[i].Length - newName.Length), 10);
 
-					prop = component.GetType().GetProperty(newName);
+					prop = subComponent.GetType().GetProperty(newName);
 					if (prop == null)
 						return;
 				}
@@ -990,7 +992,8 @@ namespace Meldevio.WindowsForms.Editor
 		string ParseName(string value)
 		{
 			int index = value.IndexOf('.');
-			return value.Substring(0, index);
+			// A name without a dot names no property
+			return index < 0 ? value : value.Substring(0, index);
 		}
 
 		/// <summary>
@@ -1100,7 +1103,8 @@ namespace Meldevio.WindowsForms.Editor
 		/// <param name="fileName">Resource file.</param>
 		public void LoadResx(string fileName)
 		{
-			LoadResx(new FileStream(fileName, FileMode.Open));
+			using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+				LoadResx(stream);
 		}
 
 		/// <summary>
@@ -1109,13 +1113,7 @@ namespace Meldevio.WindowsForms.Editor
 		/// <param name="stream">Resource stream.</param>
 		public void LoadResx(Stream stream)
 		{
-			try
-			{
-				LoadReader(new ResXResourceReader(stream));
-			}
-			catch
-			{
-			}
+			LoadReader(new ResXResourceReader(stream));
 		}
 
 		/// <summary>
@@ -1124,7 +1122,8 @@ namespace Meldevio.WindowsForms.Editor
 		/// <param name="fileName">Resource file.</param>
 		public void LoadResources(string fileName)
 		{
-			LoadResources(new FileStream(fileName, FileMode.Open));
+			using (FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read))
+				LoadResources(stream);
 		}
 
 		/// <summary>
@@ -1133,13 +1132,7 @@ namespace Meldevio.WindowsForms.Editor
 		/// <param name="stream">Resource stream.</param>
 		public void LoadResources(Stream stream)
 		{
-			try
-			{
-				LoadReader(new ResourceReader(stream));
-			}
-			catch
-			{
-			}
+			LoadReader(new ResourceReader(stream));
 		}
 
 		public void SelectControl(string controlName)
@@ -1242,6 +1235,7 @@ namespace Meldevio.WindowsForms.Editor
 			List<ResxComponent> componentList = new List<ResxComponent>();
 			string menuName = "";
 			componentList.Clear();
+			this.components.Clear();
 			foreach (DictionaryEntry entry in reader)
 			{
 				string name = entry.Key.ToString();
@@ -1284,11 +1278,13 @@ namespace Meldevio.WindowsForms.Editor
 				}
 			}
 
-			// Find out menu strip items' parent if not defined
+			// Find out menu strip items' parent if not defined. A ToolStrip on the form keeps its
+			// own, and with no menu strip the items stay on the form.
 			foreach (DictionaryEntry entry in components)
 			{
 				ResxComponent child = (ResxComponent)entry.Value;
-				if (child.parentName == null && child.type.IndexOf("System.Windows.Forms.ToolStrip") == 0)
+				if (child.parentName == null && menuName != "" && child.type.IndexOf("System.Windows.Forms.ToolStrip") == 0
+					&& !typeof(Control).IsAssignableFrom(Type.GetType(child.type)))
 					child.parentName = menuName;
 			}
 
@@ -1327,7 +1323,10 @@ namespace Meldevio.WindowsForms.Editor
 
 			// Create the host form
 			if (host != null)
+			{
 				Controls.Remove(host);
+				host.Dispose();
+			}
 			host = null;
 			foreach (DictionaryEntry entry in components)
 			{
@@ -1347,7 +1346,9 @@ namespace Meldevio.WindowsForms.Editor
 			Controls.Add(host);
 			InitializeControl(host);
 
-			// Add mouse handler for the host form
+			// Add mouse handler for the host form, in place of the previous one
+			if (InputHookHelper != null)
+				InputHookHelper.Dispose();
 			InputHookHelper = new InputHookHelper();
 			InputHookHelper.MouseMessage += new EventHandler<MouseMessageEventArgs>(ProcessMouse);
 			InputHookHelper.InstallHooks();

@@ -229,7 +229,7 @@ namespace Meldevio.WindowsForms.Editor
 
         if (keyCode == VK_LEFT || keyCode == VK_UP || keyCode == VK_RIGHT || keyCode == VK_DOWN)
         {
-          KeyMessageReceived(msg, keyCode);
+          KeyMessageReceived?.Invoke(msg, keyCode);
           // Arrow keys never reach the focused control. Every other key passes through.
           return true;
         }
@@ -285,7 +285,14 @@ namespace Meldevio.WindowsForms.Editor
 
       e.Graphics.FillRectangle(sbBackground, rectangle);
       e.Graphics.DrawString(String.Format("Unknown component: {0}", TypeName), font, sbText, 0, 0);
-      e.Graphics.DrawRectangle(new Pen(sbBorder), rectangle);
+      Pen pen = new Pen(sbBorder);
+      e.Graphics.DrawRectangle(pen, rectangle);
+
+      pen.Dispose();
+      sbBackground.Dispose();
+      sbBorder.Dispose();
+      sbText.Dispose();
+      font.Dispose();
     }
 
     [DesignerSerializationVisibilityAttribute(DesignerSerializationVisibility.Hidden)]

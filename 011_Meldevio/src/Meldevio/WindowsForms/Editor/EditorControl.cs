@@ -174,6 +174,9 @@ namespace Meldevio.WindowsForms.Editor {
       if(rest > GridSize/2) {
         snapped += GridSize;
       }
+      else if(rest < -GridSize/2) {
+        snapped -= GridSize;
+      }
 
       return snapped;
     }
@@ -392,7 +395,7 @@ namespace Meldevio.WindowsForms.Editor {
     private Control FindControlAtScreenPosition(Control form, Point p) {
 
       // Using WindowFromPoint function doesn't work properly for nested controls
-      if(!form.Bounds.Contains(p)) {
+      if(!form.RectangleToScreen(form.ClientRectangle).Contains(p)) {
         return null;
       }
       Control closestChild = form;
@@ -767,15 +770,15 @@ namespace Meldevio.WindowsForms.Editor {
 
       if(property == null) {
         // The name may end with an item index
-        if(!Char.IsDigit(propertyName[propertyName.Length - 1]))
+        if(!Char.IsDigit(names[i][names[i].Length - 1]))
           return;
 
-        string baseName = propertyName;
+        string baseName = names[i];
         while(Char.IsDigit(baseName[baseName.Length - 1]))
           baseName = baseName.Remove(baseName.Length - 1, 1);
 
-        index = Convert.ToInt32(propertyName.Substring(baseName.Length, propertyName.Length - baseName.Length), 10);
-        property = component.GetType().GetProperty(baseName);
+        index = Convert.ToInt32(names[i].Substring(baseName.Length, names[i].Length - baseName.Length), 10);
+        property = obj.GetType().GetProperty(baseName);
         if(property == null)
           return;
       }
@@ -814,7 +817,8 @@ namespace Meldevio.WindowsForms.Editor {
 
     private string ParseName(string value) {
       int pos = value.IndexOf('.');
-      return(value.Substring(0, pos));
+      // A name without a dot names no property
+      return(pos < 0 ? value : value.Substring(0, pos));
     }
 
     private string ParseProperty(string value) {
@@ -895,33 +899,27 @@ namespace Meldevio.WindowsForms.Editor {
     }
 
     public void LoadResx(string fileName) {
-      FileStream stream = new FileStream(fileName, FileMode.Open);
-      LoadResx(stream);
+      using(FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read)) {
+        LoadResx(stream);
+      }
     }
 
     // Read the components from the resource stream
     public void LoadResx(Stream stream) {
-      try {
-        ResXResourceReader reader = new ResXResourceReader(stream);
-        LoadReader(reader);
-      }
-      catch {
-      }
+      ResXResourceReader reader = new ResXResourceReader(stream);
+      LoadReader(reader);
     }
 
     public void LoadResources(string fileName) {
-      FileStream stream = new FileStream(fileName, FileMode.Open);
-      LoadResources(stream);
+      using(FileStream stream = new FileStream(fileName, FileMode.Open, FileAccess.Read)) {
+        LoadResources(stream);
+      }
     }
 
     // Read the components from the resource stream
     public void LoadResources(Stream stream) {
-      try {
-        DeserializingResourceReader reader = new DeserializingResourceReader(stream);
-        LoadReader(reader);
-      }
-      catch {
-      }
+      DeserializingResourceReader reader = new DeserializingResourceReader(stream);
+      LoadReader(reader);
     }
 
     // Select a control
@@ -1015,6 +1013,7 @@ namespace Meldevio.WindowsForms.Editor {
       string menuStripName = "";
 
       allComponents.Clear();
+      this.components.Clear();
 
       // This assumes that certain types always have a Type property and others don't
       foreach(DictionaryEntry entry in reader) {
@@ -1063,10 +1062,12 @@ namespace Meldevio.WindowsForms.Editor {
         }
       }
 
-      // This is also a kludge. Menu items don't usually have a parent
+      // This is also a kludge. Menu items don't usually have a parent, while a ToolStrip on the
+      // form keeps its own, and with no menu strip the items stay on the form
       foreach(DictionaryEntry entry in components) {
         ResxComponent component = (ResxComponent)entry.Value;
-        if(component.parentName == null && component.type.IndexOf("System.Windows.Forms.ToolStrip") == 0) {
+        if(component.parentName == null && menuStripName != "" && component.type.IndexOf("System.Windows.Forms.ToolStrip") == 0 &&
+           !typeof(Control).IsAssignableFrom(Type.GetType(component.type))) {
           component.parentName = menuStripName;
         }
       }
@@ -1108,8 +1109,10 @@ namespace Meldevio.WindowsForms.Editor {
 
       reader.Close();
 
-      if(host != null)
+      if(host != null) {
         Controls.Remove(host);
+        host.Dispose();
+      }
 
       host = null;
 
@@ -1140,6 +1143,8 @@ namespace Meldevio.WindowsForms.Editor {
       CapturedEvents.MouseMessageReceived += new CaptureEvents.MouseEvent(HandleCapturedMouseEvent);
       CapturedEvents.KeyMessageReceived   += new CaptureEvents.KeyEvent(HandleKeyEvent);
 
+      if(InputHookHelper != null)
+        InputHookHelper.Dispose();
       InputHookHelper = new InputHookHelper();
 
       InputHookHelper.KeyboardMessage += ProcessKey;
