@@ -42,6 +42,10 @@ namespace NetLibrary
         // Resolve assembly file name based on assemblyName
         private Assembly ResolveAssembly(object sender, ResolveEventArgs args)
         {
+            // Nothing to probe before AssemblyFileName has been set
+            if (assemblyDir == null)
+                return null;
+
             // Check DLL
             string fileName = Path.Combine(assemblyDir, new AssemblyName(args.Name).Name + ".dll");
             // A .dll is tried before an .exe, so a dll with the same simple name wins.
@@ -140,6 +144,7 @@ namespace NetLibrary
         public int ProcessAssemblyFile(string assemblyFileName, string dumpFileName)
         {
             Error = "";
+            XmlTextWriter xml = null;
 
             try
             {
@@ -148,7 +153,7 @@ namespace NetLibrary
                 if (string.IsNullOrEmpty(dumpFileName))
                     dumpFileName = Path.ChangeExtension(assemblyFileName, ".xml");
 
-                XmlTextWriter xml = GetXml(dumpFileName);
+                xml = GetXml(dumpFileName);
                 xml.WriteStartDocument();
                 xml.WriteStartElement("bamls");
                 xml.WriteAttributeString("name", assemblyFileName);
@@ -190,6 +195,8 @@ namespace NetLibrary
             }
             catch (Exception ex)
             {
+                if (xml != null)
+                    xml.Close();
                 Error = ex.Message;
                 return 1;
             }
@@ -202,18 +209,19 @@ namespace NetLibrary
         public int ProcessBamlFile(string bamlFile, string translationFileName = "")
         {
             Error = "";
+            XmlTextWriter xml = null;
 
             try
             {
                 if (string.IsNullOrEmpty(translationFileName))
                     translationFileName = Path.ChangeExtension(bamlFile, ".xml");
 
-                XmlTextWriter xml = GetXml(translationFileName);
+                xml = GetXml(translationFileName);
                 xml.WriteStartDocument();
                 xml.WriteStartElement("baml");
                 xml.WriteAttributeString("name", bamlFile);
 
-                using (FileStream stream = new FileStream(bamlFile, FileMode.Open))
+                using (FileStream stream = new FileStream(bamlFile, FileMode.Open, FileAccess.Read))
                 {
                     ProcessResource(xml, stream, reflection);
                 }
@@ -223,6 +231,8 @@ namespace NetLibrary
             }
             catch (Exception ex)
             {
+                if (xml != null)
+                    xml.Close();
                 Error = ex.Message;
                 return 1;
             }
@@ -233,11 +243,11 @@ namespace NetLibrary
             Error = "";
             try
             {
-                using (FileStream transStream = new FileStream(translationFileName, FileMode.Open))
+                using (FileStream transStream = new FileStream(translationFileName, FileMode.Open, FileAccess.Read))
                 {
                     using (XmlReader xml = XmlReader.Create(transStream))
                     {
-                        using (FileStream bamlStream = new FileStream(inputBamlFile, FileMode.Open))
+                        using (FileStream bamlStream = new FileStream(inputBamlFile, FileMode.Open, FileAccess.Read))
                         {
                             using (FileStream outBamlStream = new FileStream(outputBamlFile, FileMode.Create))
                             {
@@ -270,9 +280,11 @@ namespace NetLibrary
                                                 prop = xml.Value;
                                         }
                                         // After the attributes, Read moves to the item's first
-                                        // child, and only a text node is taken. At end of input
-                                        // Value is empty, so the check below drops it.
-                                        if (!xml.Read() || xml.NodeType == XmlNodeType.Text)
+                                        // child, and only a text node is taken. An empty element
+                                        // has no child. At end of input Value is empty, so the
+                                        // check below drops it.
+                                        xml.MoveToElement();
+                                        if (!xml.IsEmptyElement && (!xml.Read() || xml.NodeType == XmlNodeType.Text))
                                         {
                                             string content = xml.Value;
 

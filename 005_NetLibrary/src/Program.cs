@@ -82,9 +82,14 @@ namespace NetLibrary
             // Process many baml files
             int returnResult = 0;
             // Response file format: one line per file, "baml;translations[;localized]", with
-            // relative paths resolved against the response file's folder. Each line needs at least
-            // one ';', or parts[1] throws.
+            // relative paths resolved against the response file's folder. A line without a ';',
+            // such as a blank one, is skipped.
             string responseFile = Path.GetFullPath(args[2]);
+            if (!File.Exists(responseFile))
+            {
+                NotFound(responseFile);
+                return 1;
+            }
             string responseDir = Path.GetDirectoryName(responseFile);
 
             List<BamlFile> bamls = new List<BamlFile>();
@@ -94,6 +99,8 @@ namespace NetLibrary
                 while ((line = reader.ReadLine()) != null)
                 {
                     string[] parts = line.Split(new char[]{';'} );
+                    if (parts.Length < 2)
+                        continue;
                     BamlFile baml2 = new BamlFile()
                     {
                         File = parts[0],

@@ -43,7 +43,11 @@ namespace NetLibrary {
         {
             // A missing reference is looked for by simple name beside the main assembly, first as
             // .dll and then as .exe. The requested version is not compared. Returning null lets
-            // the load fail as usual.
+            // the load fail as usual, also before AssemblyFileName has been set.
+            if (assemblyDir == null)
+            {
+                return null;
+            }
             string name = System.IO.Path.Combine(assemblyDir, new AssemblyName(args.Name).Name + ".dll");
             if (System.IO.File.Exists(name))
             {
@@ -139,13 +143,14 @@ namespace NetLibrary {
         public int ProcessAssemblyFile(string assemblyFileName, string dumpFileName)
         {
             Error = "";
+            XmlTextWriter xml = null;
             try
             {
                 AssemblyFileName = assemblyFileName;
                 // The default output replaces the extension, e.g. C:\app\App.exe gives
                 // C:\app\App.xml.
                 if (string.IsNullOrEmpty(dumpFileName)) dumpFileName = System.IO.Path.ChangeExtension(assemblyFileName, ".xml");
-                XmlTextWriter xml = GetXml(dumpFileName);
+                xml = GetXml(dumpFileName);
                 xml.WriteStartDocument();
                 xml.WriteStartElement("bamls");
                 xml.WriteAttributeString("name", assemblyFileName);
@@ -186,6 +191,7 @@ namespace NetLibrary {
             } catch (Exception e)
             {
                 // A failure comes back as 1 with its message in Error, instead of as an exception.
+                if (xml != null) xml.Close();
                 Error = e.Message;
                 return 1;
             }
@@ -194,16 +200,17 @@ namespace NetLibrary {
         public int ProcessBamlFile(string bamlFile, string translationFileName = "")
         {
             Error = "";
+            XmlTextWriter xml = null;
             try
             {
                 if (string.IsNullOrEmpty(translationFileName)) translationFileName = System.IO.Path.ChangeExtension(bamlFile, ".xml");
-                XmlTextWriter xml = GetXml(translationFileName);
+                xml = GetXml(translationFileName);
                 xml.WriteStartDocument();
                 // The root here is a single baml element. The assembly dump nests several of them
                 // under bamls, and both carry the same item elements.
                 xml.WriteStartElement("baml");
                 xml.WriteAttributeString("name", bamlFile);
-                using (var input = new System.IO.FileStream(bamlFile, System.IO.FileMode.Open))
+                using (var input = new System.IO.FileStream(bamlFile, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     ProcessResource(xml, input, reflection);
                 }
@@ -214,6 +221,7 @@ namespace NetLibrary {
             }
             catch (Exception e)
             {
+                if (xml != null) xml.Close();
                 Error = e.Message;
                 return 1;
             }
@@ -226,11 +234,11 @@ namespace NetLibrary {
             {
                 // Input, translations and output are open at the same time, so the output path
                 // must differ from the input path.
-                using (var translationStream = new System.IO.FileStream(translationFileName, System.IO.FileMode.Open))
+                using (var translationStream = new System.IO.FileStream(translationFileName, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                 {
                     using (var translationReader = XmlReader.Create(translationStream))
                     {
-                        using (var input = new System.IO.FileStream(inputBamlFile, System.IO.FileMode.Open))
+                        using (var input = new System.IO.FileStream(inputBamlFile, System.IO.FileMode.Open, System.IO.FileAccess.Read))
                         {
                             // Create truncates an existing output file.
                             using (var output = new System.IO.FileStream(outputBamlFile, System.IO.FileMode.Create))
@@ -260,8 +268,10 @@ namespace NetLibrary {
                                     }
                                     // The text must be the first child node. An empty item,
                                     // whitespace-only content or a CDATA section is not a Text
-                                    // node and is skipped.
-                                    if (!translationReader.Read()) continue;
+                                    // node and is skipped. An empty element has no child to
+                                    // read, so the next item is left for the loop.
+                                    translationReader.MoveToElement();
+                                    if (translationReader.IsEmptyElement || !translationReader.Read()) continue;
                                     if (translationReader.NodeType != XmlNodeType.Text) continue;
                                     string content = translationReader.Value;
                                     // An empty translation keeps the original text, so a resource

@@ -60,6 +60,10 @@ namespace NetLibrary {
             } else {
                 int result = 0;
                 string bamlFilesList = Path.GetFullPath(args[2]);
+                if (!File.Exists(bamlFilesList)) {
+                    NotFound(bamlFilesList);
+                    return 1;
+                }
                 // Relative paths in the list resolve against the list file's folder, not the
                 // working directory.
                 string bamlDir = Path.GetDirectoryName(bamlFilesList);
@@ -69,8 +73,9 @@ namespace NetLibrary {
                     while ((line = r.ReadLine()) != null) {
                         // Each line holds source;translations[;localized], so it needs at least
                         // the first two fields. A fourth field, the error from a previous run, is
-                        // ignored.
+                        // ignored. A blank line or one without both is skipped.
                         string[] fields = line.Split(';');
+                        if (fields.Length < 2) continue;
                         BamlFile bf = new BamlFile {
                             File = fields[0],
                             TranslationsFile = fields[1]
