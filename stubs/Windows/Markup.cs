@@ -39,31 +39,28 @@ namespace Windows.UI.Xaml.Markup
     public static class XamlBinaryWriter
     {
         /// <summary>
-        /// Copies each input into the output at the same index and closes both, so that the output
-        /// stands complete on disk. Stops at the first input that is not well-formed XML.
+        /// Copies each input into the output at the same index; the caller closes the streams.
+        /// Stops at the first input that is not well-formed XML.
         /// </summary>
         public static XamlBinaryWriterErrorInformation Write(IList<IRandomAccessStream> inputStreams, IList<IRandomAccessStream> outputStreams, IXamlMetadataProvider xamlMetadataProvider)
         {
             for (int i = 0; i < inputStreams.Count; i++)
             {
-                using (var input = (FileRandomAccessStream)inputStreams[i])
-                using (var output = (FileRandomAccessStream)outputStreams[i])
+                var bytes = new MemoryStream();
+                ((FileRandomAccessStream)inputStreams[i]).Stream.CopyTo(bytes);
+                bytes.Position = 0;
+                try
                 {
-                    var bytes = new MemoryStream();
-                    input.Stream.CopyTo(bytes);
-                    try
-                    {
-                        using (XmlReader reader = XmlReader.Create(new MemoryStream(bytes.ToArray())))
-                            while (reader.Read())
-                            {
-                            }
-                    }
-                    catch (XmlException ex)
-                    {
-                        return new XamlBinaryWriterErrorInformation { InputStreamIndex = (uint)i, LineNumber = (uint)ex.LineNumber, LinePosition = (uint)ex.LinePosition };
-                    }
-                    bytes.WriteTo(output.Stream);
+                    using (XmlReader reader = XmlReader.Create(bytes))
+                        while (reader.Read())
+                        {
+                        }
                 }
+                catch (XmlException ex)
+                {
+                    return new XamlBinaryWriterErrorInformation { InputStreamIndex = (uint)i, LineNumber = (uint)ex.LineNumber, LinePosition = (uint)ex.LinePosition };
+                }
+                bytes.WriteTo(((FileRandomAccessStream)outputStreams[i]).Stream);
             }
             return new XamlBinaryWriterErrorInformation();
         }
