@@ -1,6 +1,6 @@
 /*
  * Stand-in for the part of Windows (user32, kernel32) that the editor's thread hooks call
- * (002_Meldevio/src/Meldevio/NativeMethods.cs): SetWindowsHookEx, UnhookWindowsHookEx,
+ * (NetLibrary/Meldevio/NativeMethods.cs): SetWindowsHookEx, UnhookWindowsHookEx,
  * CallNextHookEx, GetKeyState and GetCurrentThreadId. Windows itself is not rebuilt: the hooks
  * are only kept, and two more exports play the mouse and the keyboard to them.
  *
@@ -21,7 +21,7 @@
 
 typedef intptr_t (*HookProc)(int nCode, uintptr_t wParam, intptr_t lParam);
 
-/* Laid out as MouseHookStruct in 002_Meldevio/src/Meldevio/MouseHookStruct.cs. */
+/* Laid out as MouseHookStruct in NetLibrary/Meldevio/MouseHookStruct.cs. */
 typedef struct {
 	int32_t x;
 	int32_t y;
