@@ -37,8 +37,6 @@ namespace NetLibrary
 
         BamlLocalizabilityByReflection reflection;
 
-        AppDomain currentDomain = AppDomain.CurrentDomain;   
-     
         public Baml()
         {
             // The handler is added to the process-wide domain for every instance. It probes
@@ -98,13 +96,11 @@ namespace NetLibrary
                 Assembly assembly = Assembly.LoadFile(value);
                 assemblyList.Add(assembly);
             
-                AssemblyName[] refAssemblies = assembly.GetReferencedAssemblies();
-
-                foreach (AssemblyName assemblyName in refAssemblies)
+                foreach (AssemblyName assemblyName in assembly.GetReferencedAssemblies())
                 {
                     // References already loaded in the current domain are neither loaded again nor
                     // added to the list.
-                    if (Array.Find(currentDomain.GetAssemblies(),
+                    if (Array.Find(AppDomain.CurrentDomain.GetAssemblies(),
                         delegate(Assembly thisAssembly) { return thisAssembly.FullName == assemblyName.FullName; }) == null)
                     {
                         try
@@ -185,9 +181,7 @@ namespace NetLibrary
                 xml.WriteStartElement("bamls");
                 xml.WriteAttributeString("name", assemblyFileName);
 
-                string[] resources = Assembly.GetManifestResourceNames();                
-
-                foreach (string resource in resources)
+                foreach (string resource in Assembly.GetManifestResourceNames())
                 {
                     // Only manifest resources with ".g.resources" after the first character, e.g.
                     // "App.g.resources", are searched.
@@ -284,9 +278,9 @@ namespace NetLibrary
             Error = "";
             try
             {
-                using (FileStream tsource = new FileStream(translationFileName, FileMode.Open, FileAccess.Read))
+                using (FileStream translationSource = new FileStream(translationFileName, FileMode.Open, FileAccess.Read))
                 {
-                    using (XmlReader reader = XmlReader.Create(tsource))
+                    using (XmlReader reader = XmlReader.Create(translationSource))
                     {
                         using (FileStream source = new FileStream(inputBamlFile, FileMode.Open, FileAccess.Read))
                         {

@@ -78,7 +78,7 @@ namespace NetLibrary
             return IntPtr.Zero;
         }
 
-        private Object obj;
+        private Object loadedObject;
 
         public string XamlData
         {
@@ -97,9 +97,9 @@ namespace NetLibrary
                 {
                     // Clear the old data
                     Controls.Clear();
-                    if (obj is System.Windows.Window)
+                    if (loadedObject is System.Windows.Window)
                     {
-                        Window window = obj as Window;
+                        Window window = loadedObject as Window;
                         // The hook marks WM_CLOSE as handled, so it comes off before Close. A window
                         // closed by an earlier load has no source left.
                         HwndSource.FromHwnd(new WindowInteropHelper(window).Handle)?.RemoveHook(WndProc);
@@ -107,19 +107,19 @@ namespace NetLibrary
                     }
 
                     // Load the new data
-                    obj = System.Windows.Markup.XamlReader.Load(xmlReader);
+                    loadedObject = System.Windows.Markup.XamlReader.Load(xmlReader);
 
                     // Is the object a window
-                    if (obj is Window)
+                    if (loadedObject is Window)
                     {
-                        Window window = obj as Window;
+                        Window window = loadedObject as Window;
                         window.Left = 0;
                         window.Top = 0;
 
                         // Remember the old style
                         double width = window.Width;
                         double height = window.Height;
-                        WindowStyle ws = window.WindowStyle;
+                        WindowStyle windowStyle = window.WindowStyle;
 
                         // Load the window
                         window.WindowStyle = System.Windows.WindowStyle.None;
@@ -138,7 +138,7 @@ namespace NetLibrary
                         // Restore the size
                         window.Width = width;
                         window.Height = height;
-                        window.WindowStyle = ws;
+                        window.WindowStyle = windowStyle;
 
                         // Add hook to catch all windows messages
                         HwndSource source = HwndSource.FromHwnd(helper.Handle);
@@ -159,15 +159,15 @@ namespace NetLibrary
 
                         // Content that is not a UIElement, such as a Page, is wrapped in a Frame
                         // with its navigation bar hidden.
-                        if (obj is UIElement) host.Child = obj as UIElement;
+                        if (loadedObject is UIElement) host.Child = loadedObject as UIElement;
                         else
                         {
                             Frame frame = new Frame();
                             frame.NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden;
                             frame.Focusable = false;
                             frame.BorderThickness = new System.Windows.Thickness(0);
-                            frame.Content = obj as object;
-                            host.Child = frame as UIElement;
+                            frame.Content = loadedObject;
+                            host.Child = frame;
                         }
                     }
                 }

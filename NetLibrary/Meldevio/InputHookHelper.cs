@@ -76,7 +76,7 @@ namespace Meldevio
 			KeyboardHook = IntPtr.Zero;
         }
 
-        private bool HIWORD(uint value)
+        private bool IsKeyDown(uint value)
         {
             // GetKeyState returns 16 bits and sets bit 15 while the key is down, so any nonzero
             // result means pressed.
@@ -88,37 +88,37 @@ namespace Meldevio
             // 9.
             int keyStates = 0;
 
-            if (HIWORD(NativeMethods.GetKeyState((int)KeyCode.VK_LBUTTON)))
+            if (IsKeyDown(NativeMethods.GetKeyState((int)KeyCode.VK_LBUTTON)))
             {
-                keyStates++;
+                keyStates += MK.LBUTTON;
             }
 
-            if (HIWORD(NativeMethods.GetKeyState((int)KeyCode.VK_RBUTTON)))
+            if (IsKeyDown(NativeMethods.GetKeyState((int)KeyCode.VK_RBUTTON)))
             {
                 keyStates += 2;
             }
 
-            if (HIWORD(NativeMethods.GetKeyState((int)KeyCode.VK_SHIFT)))
+            if (IsKeyDown(NativeMethods.GetKeyState((int)KeyCode.VK_SHIFT)))
             {
                 keyStates += 4;
             }
 
-            if (HIWORD(NativeMethods.GetKeyState((int)KeyCode.VK_CONTROL)))
+            if (IsKeyDown(NativeMethods.GetKeyState((int)KeyCode.VK_CONTROL)))
             {
-                keyStates += 8;
+                keyStates += MK.CONTROL;
             }
 
-            if (HIWORD(NativeMethods.GetKeyState((int)KeyCode.VK_MBUTTON)))
+            if (IsKeyDown(NativeMethods.GetKeyState((int)KeyCode.VK_MBUTTON)))
             {
                 keyStates += 16;
             }
             
-            if (HIWORD(NativeMethods.GetKeyState((int)KeyCode.VK_XBUTTON1)))
+            if (IsKeyDown(NativeMethods.GetKeyState((int)KeyCode.VK_XBUTTON1)))
             {
                 keyStates += 32;
             }
 
-            if (HIWORD(NativeMethods.GetKeyState((int)KeyCode.VK_XBUTTON2)))
+            if (IsKeyDown(NativeMethods.GetKeyState((int)KeyCode.VK_XBUTTON2)))
             {
                 keyStates += 64;
             }
@@ -131,13 +131,13 @@ namespace Meldevio
             // Negative codes must go straight to CallNextHookEx without processing.
             if (nCode >= 0)
             {
-                MouseHookStruct MyMouseHookStruct = (MouseHookStruct)Marshal.PtrToStructure(lParam, typeof(MouseHookStruct));
+                MouseHookStruct mouseHookStruct = (MouseHookStruct)Marshal.PtrToStructure(lParam, typeof(MouseHookStruct));
 
                 // Null when the window belongs to no Windows Forms control.
-                Control ctrl = Control.FromHandle(MyMouseHookStruct.hwnd);
+                Control ctrl = Control.FromHandle(mouseHookStruct.hwnd);
 
                 // The key state is read when the hook runs, not taken from the message.
-                MouseMessage?.Invoke(this, new MouseMessageEventArgs((MouseMessage)(uint)wParam, GetKeyStates(), MyMouseHookStruct.pt, ctrl));
+                MouseMessage?.Invoke(this, new MouseMessageEventArgs((MouseMessage)(uint)wParam, GetKeyStates(), mouseHookStruct.pt, ctrl));
             }
 
             // The message is always passed on, so it still reaches its window.
@@ -151,7 +151,7 @@ namespace Meldevio
                 // wParam holds the key code. Bit 31 of lParam is set when the key is released and
                 // bit 29 while Alt is held, which give the WM_KEYUP and WM_SYSKEYDOWN kinds.
                 long flags = lParam.ToInt64();
-                KeyboardMessage?.Invoke(this, new KeyboardMessageEventArgs((KeyboardMessage)(0x0100 + ((flags >> 31) & 1) + ((flags >> 29) & 1) * 4), lParam));
+                KeyboardMessage?.Invoke(this, new KeyboardMessageEventArgs((KeyboardMessage)((int)Meldevio.KeyboardMessage.KeyDown + ((flags >> 31) & 1) + ((flags >> 29) & 1) * 4), lParam));
             }
 
             return NativeMethods.CallNextHookEx(IntPtr.Zero, nCode, wParam, lParam);
@@ -178,10 +178,10 @@ namespace Meldevio
         public KeyboardMessageEventArgs(KeyboardMessage keyboardMessage, IntPtr lParam)
         {
             MessageType = keyboardMessage;
-            this.lParam = lParam;
+            LParam = lParam;
         }
 
         public KeyboardMessage MessageType { get; private set; }
-        public IntPtr lParam { get; private set; }
+        public IntPtr LParam { get; private set; }
     }
 }

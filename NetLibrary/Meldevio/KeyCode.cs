@@ -15,18 +15,11 @@ namespace Meldevio
     }
 
     /// <summary>
-    /// Key flag of a mouse message's MK_ value, as GetKeyStates builds it.
-    /// </summary>
-    public static class VirtualKeys
-    {
-        public const int Control = 0x0008; // MK_CONTROL
-    }
-
-    /// <summary>
-    /// Button flag of a mouse message's MK_ value.
+    /// Button and key flags of a mouse message's MK_ value, as GetKeyStates builds it.
     /// </summary>
     public static class MK
     {
         public const int LBUTTON = 0x0001; // MK_LBUTTON
+        public const int CONTROL = 0x0008; // MK_CONTROL
     }
 }

@@ -17,7 +17,7 @@ namespace Meldevio
     {
         public HookPoint pt;
         public IntPtr hwnd;
-        public uint wHitTestCodeflags;
+        public uint wHitTestCode;
         public IntPtr dwExtraInfo;
     }
 

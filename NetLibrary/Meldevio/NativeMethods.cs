@@ -21,7 +21,7 @@ namespace Meldevio
         internal static extern int UnhookWindowsHookEx(IntPtr hHook);  // handle to hook procedure to remove 
 
         [DllImport("user32.dll")]
-        internal static extern IntPtr CallNextHookEx(IntPtr p0,  // handle to current hook 
+        internal static extern IntPtr CallNextHookEx(IntPtr hHook,  // handle to current hook 
                 int nCode,  // hook code passed to hook procedure 
                 UIntPtr wParam,  // value passed to hook procedure 
                 IntPtr lParam);  // value passed to hook procedure 

@@ -13,8 +13,8 @@ namespace Meldevio.WindowsForms.Editor
     class CaptureEvents : IMessageFilter
     {
         public const int
-            WM_LMOUSEDOWN = 0x201,
-            WM_LMOUSEUP = 0x0202,
+            WM_LBUTTONDOWN = 0x201,
+            WM_LBUTTONUP = 0x0202,
             WM_MOUSEMOVE = 0x200,
             WM_KEYDOWN = 0x0100,
 
@@ -36,8 +36,8 @@ namespace Meldevio.WindowsForms.Editor
 
         private bool IsMouseMessage(int message)
         {
-            if (message == WM_LMOUSEDOWN
-                || message == WM_LMOUSEUP
+            if (message == WM_LBUTTONDOWN
+                || message == WM_LBUTTONUP
                 || message == WM_MOUSEMOVE)
                 return true;
 

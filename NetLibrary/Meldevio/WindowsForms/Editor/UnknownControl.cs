@@ -19,25 +19,25 @@ namespace Meldevio.WindowsForms.Editor
         protected override void OnPaint(PaintEventArgs e)
         {
             Font font = new Font("Arial", 8);
-            SolidBrush brush1 = new SolidBrush(Color.Red);
+            SolidBrush textBrush = new SolidBrush(Color.Red);
 
-            SolidBrush brush2 = new SolidBrush(Color.Gray);
-            SolidBrush brush3 = new SolidBrush(Color.Pink);
+            SolidBrush borderBrush = new SolidBrush(Color.Gray);
+            SolidBrush fillBrush = new SolidBrush(Color.Pink);
 
             // One pixel smaller because DrawRectangle spans the width plus one, which keeps the
             // border inside the client area.
             Rectangle rect = new Rectangle(0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
 
             // The fill is drawn first so the text and border draw over it.
-            e.Graphics.FillRectangle(brush3, rect);
-            e.Graphics.DrawString(String.Format("Unknown component: {0}", this.TypeName), font, brush1, 0, 0);
-            Pen pen = new Pen(brush2);
+            e.Graphics.FillRectangle(fillBrush, rect);
+            e.Graphics.DrawString(String.Format("Unknown component: {0}", this.TypeName), font, textBrush, 0, 0);
+            Pen pen = new Pen(borderBrush);
             e.Graphics.DrawRectangle(pen, rect);
 
             pen.Dispose();
-            brush3.Dispose();
-            brush2.Dispose();
-            brush1.Dispose();
+            fillBrush.Dispose();
+            borderBrush.Dispose();
+            textBrush.Dispose();
             font.Dispose();
         }
         public string TypeName
