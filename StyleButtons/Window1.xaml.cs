@@ -6,7 +6,7 @@ namespace StyleButtons {
     /// Demonstrates how to create custom Button styles using XAML
     /// </summary>
     public partial class Window1 : Window {
-        public Window1()  : base() {
+        public Window1() {
             // Builds the five named buttons from the markup; the fields stay null until this runs.
             this.InitializeComponent();
         }

@@ -6,7 +6,7 @@ namespace StyleButtons {
     /// Demonstrates how to create custom Button styles using XAML
     /// </summary>
     public partial class Window2 : Window {
-        public Window2()  : base() {
+        public Window2() {
             this.InitializeComponent();
         }
         
