@@ -16,9 +16,8 @@ namespace Styles
         private void button1_Click(object sender, RoutedEventArgs e)
         {
             // Each click creates a new, separate window, so repeated clicks open several copies.
-            Window1 win = new Window1();
             // Show is modeless, so this window stays usable while the new one is open.
-            win.Show();
+            new Window1().Show();
         }
     }
 }
