@@ -5,7 +5,7 @@ namespace Menu
 {
     public partial class App : System.Windows.Application
     {
-        public App() : base()
+        public App()
         {
             // Runs before the startup window loads, so UI resources follow regional settings.
             Thread.CurrentThread.CurrentUICulture = CultureInfo.CurrentCulture; 
