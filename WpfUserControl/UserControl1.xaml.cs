@@ -1,5 +1,3 @@
-#pragma warning disable 1591
-
 namespace WpfUserControl {
     
     
@@ -14,5 +12,3 @@ namespace WpfUserControl {
         }
     }
 }
-
-#pragma warning restore 1591
