@@ -51,20 +51,18 @@ namespace WinRtLibrary
             return CompileFiles(new[] { xamlFile }, new[] { xbfFile });
         }
 
-        private static async Task<FileRandomAccessStream> GetInputStream(string fileName)
+        private static async Task<IRandomAccessStream> GetInputStream(string fileName)
         {
             var root = await StorageFolder.GetFolderFromPathAsync(Path.GetDirectoryName(fileName));
             var file = await root.GetFileAsync(Path.GetFileName(fileName));
-            var stream = await file.OpenAsync(FileAccessMode.Read);
-            return (FileRandomAccessStream)stream;
+            return await file.OpenAsync(FileAccessMode.Read);
         }
 
-        private static async Task<FileRandomAccessStream> GetOutputStream(string fileName)
+        private static async Task<IRandomAccessStream> GetOutputStream(string fileName)
         {
             var root = await StorageFolder.GetFolderFromPathAsync(Path.GetDirectoryName(fileName));
             var file = await root.CreateFileAsync(Path.GetFileName(fileName), CreationCollisionOption.ReplaceExisting);
-            var stream = await file.OpenAsync(FileAccessMode.ReadWrite);
-            return (FileRandomAccessStream)stream;
+            return await file.OpenAsync(FileAccessMode.ReadWrite);
         }
     }
 }
