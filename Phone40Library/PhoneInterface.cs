@@ -76,7 +76,7 @@ namespace Phone40Library
         /// </summary>
         public string RunApplication(string guid, string xapFile, string genre)
         {
-            var guidVal = new Guid(guid);
+            var productId = new Guid(guid);
 
             try
             {
@@ -85,12 +85,12 @@ namespace Phone40Library
                 RemoteApplication app;
                 // An installed copy is removed first, so each run installs the given package
                 // fresh.
-                if (device.IsApplicationInstalled(guidVal))
+                if (device.IsApplicationInstalled(productId))
                 {
-                    app = device.GetApplication(guidVal);
+                    app = device.GetApplication(productId);
                     app.Uninstall();
                 }
-                app = device.InstallApplication(guidVal, guidVal, genre, "", xapFile);
+                app = device.InstallApplication(productId, productId, genre, "", xapFile);
                 app.Launch();
 
                 return "";
