@@ -29,28 +29,28 @@ namespace Meldevio.AspNet
 			List<string> folders = controller.Request.HttpContext.Features.Get<IRequestCultureFeature>()
 				.RequestCulture.UICulture.ToString().Split('-').ToList();
 
-			// We need a list of all possible file path from the longest to the shortest
-			Stack<string> possibleFolders = new Stack<string>();
+			// We need a list of all possible file paths from the longest to the shortest
+			Stack<string> possiblePaths = new Stack<string>();
 
 			string path = Path.Combine(webRootPath, "images");
 
 			// The image can be the root
-			possibleFolders.Push(Path.Combine(path, name));
+			possiblePaths.Push(Path.Combine(path, name));
 
 			foreach (var folder in folders)
             {
 				path = Path.Combine(path, folder);
-				possibleFolders.Push(Path.Combine(path, name));
+				possiblePaths.Push(Path.Combine(path, name));
 			}
 
 			// Go from the longest to the shortest
-			while (possibleFolders.Count > 0)
+			while (possiblePaths.Count > 0)
 			{
-				var possibleFolder = possibleFolders.Pop();
-				if (System.IO.File.Exists(possibleFolder))
+				var possiblePath = possiblePaths.Pop();
+				if (System.IO.File.Exists(possiblePath))
 				{
 					// The localized file exists, return it
-					return controller.PhysicalFile(possibleFolder, ImageExtToContentType(extLower));
+					return controller.PhysicalFile(possiblePath, ImageExtToContentType(extLower));
 				}
 			}
 
