@@ -33,7 +33,7 @@ namespace Meldevio
                 // Only a successful show replaces the stored value. A failed call keeps the value
                 // from the previous success, and each success overwrites it, so only one control's
                 // restore state is held at a time.
-                RestoreControl = restoreControl;
+                this.restoreControl = restoreControl;
                 return true;
             }
 
@@ -68,7 +68,7 @@ namespace Meldevio
         {
             // Uses whatever the last successful one-argument Show stored, or null if none has
             // succeeded.
-            return Restore(control, RestoreControl);
+            return Restore(control, restoreControl);
         }
 
         /// <summary>
@@ -113,6 +113,6 @@ namespace Meldevio
         }
 
         private readonly List<CheckerExtension> items = new List<CheckerExtension>();
-        private object RestoreControl;
+        private object restoreControl;
     }
 }
