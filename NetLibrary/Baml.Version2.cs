@@ -29,8 +29,6 @@ namespace NetLibrary
         private System.Reflection.Assembly[] assemblies = null;
         private BamlLocalizabilityByReflection reflection;
 
-        // Automatic resolution of assemblies
-        AppDomain currentDomain = AppDomain.CurrentDomain;
         public Baml()
         {
             // The handler stays registered for the life of the process. It searches only the
@@ -78,14 +76,13 @@ namespace NetLibrary
                 // searches this folder.
                 assemblyDir = Path.GetDirectoryName(value);
                 assemblyList.Clear();
-                Assembly a = System.Reflection.Assembly.LoadFile(value);
-                assemblyList.Add(a);
-                AssemblyName[] aNames = a.GetReferencedAssemblies();
-                foreach (AssemblyName assemblyName in aNames)
+                Assembly assembly = System.Reflection.Assembly.LoadFile(value);
+                assemblyList.Add(assembly);
+                foreach (AssemblyName assemblyName in assembly.GetReferencedAssemblies())
                 {
                     // Only references with no exact full-name match in the AppDomain are loaded
                     // and handed to the resolver. Already loaded ones are not added to the list.
-                    Assembly foundAssembly = Array.Find<Assembly>(currentDomain.GetAssemblies(), thisAssembly => thisAssembly.FullName == assemblyName.FullName);
+                    Assembly foundAssembly = Array.Find<Assembly>(AppDomain.CurrentDomain.GetAssemblies(), thisAssembly => thisAssembly.FullName == assemblyName.FullName);
                     if (foundAssembly == null)
                     {
                         // A reference that fails to load is skipped, and types from it then

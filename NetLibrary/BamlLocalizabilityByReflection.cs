@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Windows;
 using System.Reflection;
-using System.Security.Permissions;
 using System.Windows.Markup.Localizer;
 
 namespace NetLibrary
@@ -48,9 +47,6 @@ namespace NetLibrary
             if (assemblies != null)
             {
                 _assemblies = new Dictionary<string, Assembly>(assemblies.Length);
-
-                FileIOPermission permission = new FileIOPermission(PermissionState.None);
-                permission.AllFiles = FileIOPermissionAccess.PathDiscovery;
 
                 for (int i = 0; i < assemblies.Length; ++i)
                 {
@@ -298,12 +294,12 @@ namespace NetLibrary
         }
 
         // Helper to find the DependencyProperty that backs property
-        private DependencyProperty DependencyPropertyFromName(string propertyName, Type propertyType)
+        private DependencyProperty DependencyPropertyFromName(string propertyName, Type owner)
         {
             // Relies on the WPF convention that a dependency property X is stored in a static
             // field named XProperty. FlattenHierarchy adds inherited public and protected statics,
             // but not private ones of base classes.
-            FieldInfo fi = propertyType.GetField(propertyName + "Property", BindingFlags.FlattenHierarchy | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            FieldInfo fi = owner.GetField(propertyName + "Property", BindingFlags.FlattenHierarchy | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
 
             return fi != null ? fi.GetValue(null) as DependencyProperty : null;
         }

@@ -101,36 +101,36 @@ namespace NetLibrary
                     string[] parts = line.Split(new char[]{';'} );
                     if (parts.Length < 2)
                         continue;
-                    BamlFile baml2 = new BamlFile()
+                    BamlFile entry = new BamlFile()
                     {
                         File = parts[0],
                         TranslationsFile = parts[1],
                     };
-                    if (!Path.IsPathRooted(baml2.File))
-                        baml2.File = Path.Combine(responseDir, baml2.File);
-                    if (!Path.IsPathRooted(baml2.TranslationsFile))
-                        baml2.TranslationsFile = Path.Combine(responseDir, baml2.TranslationsFile);
+                    if (!Path.IsPathRooted(entry.File))
+                        entry.File = Path.Combine(responseDir, entry.File);
+                    if (!Path.IsPathRooted(entry.TranslationsFile))
+                        entry.TranslationsFile = Path.Combine(responseDir, entry.TranslationsFile);
                     if (parts.Length >= 3)
                     {
-                        baml2.LocalizedFile = parts[2];
-                        if (!Path.IsPathRooted(baml2.LocalizedFile))
-                            baml2.LocalizedFile = Path.Combine(responseDir, baml2.LocalizedFile);
+                        entry.LocalizedFile = parts[2];
+                        if (!Path.IsPathRooted(entry.LocalizedFile))
+                            entry.LocalizedFile = Path.Combine(responseDir, entry.LocalizedFile);
                     }
-                    bamls.Add(baml2);
+                    bamls.Add(entry);
                 }                
             }
             // The first line alone decides whether every line is updated or extracted.
             bool doLocalize = bamls.Count > 0 && !string.IsNullOrEmpty(bamls[0].LocalizedFile);
-            foreach (BamlFile baml2 in bamls)
+            foreach (BamlFile entry in bamls)
             {
                 int fileResult;
                 if (doLocalize)
-                    fileResult = baml.UpdateBamlFile(baml2.File, baml2.LocalizedFile, baml2.TranslationsFile);
+                    fileResult = baml.UpdateBamlFile(entry.File, entry.LocalizedFile, entry.TranslationsFile);
                 else
-                    fileResult = baml.ProcessBamlFile(baml2.File, baml2.TranslationsFile );
+                    fileResult = baml.ProcessBamlFile(entry.File, entry.TranslationsFile );
 
                 // Each call resets Error, so success stores an empty string.
-                baml2.Error = baml.Error;
+                entry.Error = baml.Error;
                 // The exit code stays nonzero if any file failed, and later successes do not reset
                 // it.
                 if (fileResult != 0)
@@ -140,9 +140,9 @@ namespace NetLibrary
             // e.g. "a.baml;a.xml;;" after a successful extraction.
             using (StreamWriter writer = new StreamWriter(responseFile))
             {
-                foreach (BamlFile baml2 in bamls)
+                foreach (BamlFile entry in bamls)
                 {
-                    writer.WriteLine(baml2.File + ";" + baml2.TranslationsFile + ";" + baml2.LocalizedFile + ";" + baml2.Error );
+                    writer.WriteLine(entry.File + ";" + entry.TranslationsFile + ";" + entry.LocalizedFile + ";" + entry.Error );
                 }
             }
 
