@@ -37,7 +37,6 @@ namespace NetLibrary {
 
         private List<Assembly> assemblyList = new List<Assembly>();
         private string assemblyDir;
-        private AppDomain currentDomain = AppDomain.CurrentDomain;
 
         private System.Reflection.Assembly ResolveAssembly(object sender, ResolveEventArgs args)
         {
@@ -82,16 +81,16 @@ namespace NetLibrary {
                 {
                     // References already loaded in this domain are not added to the list handed to
                     // the resolver.
-                    if (System.Array.Find(currentDomain.GetAssemblies(), thisAssembly => thisAssembly.FullName == assemblyName.FullName) == null)
+                    if (System.Array.Find(AppDomain.CurrentDomain.GetAssemblies(), thisAssembly => thisAssembly.FullName == assemblyName.FullName) == null)
                     {
                         // A reference that cannot be loaded is left out silently, so extraction
                         // still goes ahead without it.
                         try
                         {
-                            Assembly a = Assembly.Load(assemblyName);
-                            if (a != null)
+                            Assembly loadedAssembly = Assembly.Load(assemblyName);
+                            if (loadedAssembly != null)
                             {
-                                assemblyList.Add(a);
+                                assemblyList.Add(loadedAssembly);
 
                             }
                         } catch
@@ -155,8 +154,7 @@ namespace NetLibrary {
                 xml.WriteStartElement("bamls");
                 xml.WriteAttributeString("name", assemblyFileName);
 
-                string[] resources = Assembly.GetManifestResourceNames();
-                foreach (string resourceName in resources)
+                foreach (string resourceName in Assembly.GetManifestResourceNames())
                 {
                     // Compiled screens live in manifest resources named like App.g.resources. A
                     // match at position 0 is not taken.
@@ -164,11 +162,11 @@ namespace NetLibrary {
                     {
                         using (Stream manifestStream = Assembly.GetManifestResourceStream(resourceName))
                         {
-                            ResourceReader r = new ResourceReader(manifestStream);
-                            IDictionaryEnumerator en = r.GetEnumerator();
-                            while(en.MoveNext()) 
+                            ResourceReader reader = new ResourceReader(manifestStream);
+                            IDictionaryEnumerator enumerator = reader.GetEnumerator();
+                            while(enumerator.MoveNext()) 
                             {
-                                string key = en.Key.ToString();
+                                string key = enumerator.Key.ToString();
                                 // Only entries whose key contains .baml after its first character,
                                 // such as mainwindow.baml, are extracted. Images and other entries
                                 // are passed over.
@@ -176,7 +174,7 @@ namespace NetLibrary {
                                 {
                                     xml.WriteStartElement("baml");
                                     xml.WriteAttributeString("name", key);
-                                    Stream value = en.Value as Stream;
+                                    Stream value = enumerator.Value as Stream;
                                     ProcessResource(xml, value, reflection);
                                     xml.WriteEndElement();
                                 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Reflection;
-using System.Security.Permissions;
 using System.Windows;
 using System.Windows.Markup;
 using System.Windows.Markup.Localizer;
@@ -59,7 +58,6 @@ namespace NetLibrary
             else
             {
                 _assemblies = new Dictionary<string, Assembly>(assemblies.Length);
-                new FileIOPermission(PermissionState.None).AllFiles = FileIOPermissionAccess.PathDiscovery;
 
                 for (int i = 0; i < assemblies.Length; i++)
                 {
@@ -406,11 +404,11 @@ namespace NetLibrary
             localizability = (LocalizabilityAttribute)attributes[0];
         }
 
-        private DependencyProperty DependencyPropertyFromName(string propertyName, Type propertyType)
+        private DependencyProperty DependencyPropertyFromName(string propertyName, Type owner)
         {
             // Searches static fields, inherited ones included, e.g. "Row" looks for RowProperty. A
             // field that is not a DependencyProperty yields null.
-            FieldInfo field = propertyType.GetField(propertyName + "Property", BindingFlags.FlattenHierarchy | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
+            FieldInfo field = owner.GetField(propertyName + "Property", BindingFlags.FlattenHierarchy | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static);
 
             if (field == null) return null;
             return field.GetValue(null) as DependencyProperty;

@@ -68,49 +68,49 @@ namespace NetLibrary {
                 // working directory.
                 string bamlDir = Path.GetDirectoryName(bamlFilesList);
                 List<BamlFile> bamlFiles = new List<BamlFile>();
-                using (StreamReader r = new StreamReader(bamlFilesList)) {
+                using (StreamReader reader = new StreamReader(bamlFilesList)) {
                     string line;
-                    while ((line = r.ReadLine()) != null) {
+                    while ((line = reader.ReadLine()) != null) {
                         // Each line holds source;translations[;localized], so it needs at least
                         // the first two fields. A fourth field, the error from a previous run, is
                         // ignored. A blank line or one without both is skipped.
                         string[] fields = line.Split(';');
                         if (fields.Length < 2) continue;
-                        BamlFile bf = new BamlFile {
+                        BamlFile entry = new BamlFile {
                             File = fields[0],
                             TranslationsFile = fields[1]
                         };
-                        if (Path.IsPathRooted(bf.File) == false) bf.File = Path.Combine(bamlDir, bf.File);
-                        if (Path.IsPathRooted(bf.TranslationsFile) == false) bf.TranslationsFile = Path.Combine(bamlDir, bf.TranslationsFile);
+                        if (Path.IsPathRooted(entry.File) == false) entry.File = Path.Combine(bamlDir, entry.File);
+                        if (Path.IsPathRooted(entry.TranslationsFile) == false) entry.TranslationsFile = Path.Combine(bamlDir, entry.TranslationsFile);
                         if (fields.Length >= 3) {
-                            bf.LocalizedFile = fields[2];
-                            if (Path.IsPathRooted(bf.LocalizedFile) == false) bf.LocalizedFile = Path.Combine(bamlDir, bf.LocalizedFile);
+                            entry.LocalizedFile = fields[2];
+                            if (Path.IsPathRooted(entry.LocalizedFile) == false) entry.LocalizedFile = Path.Combine(bamlDir, entry.LocalizedFile);
                         }
-                        bamlFiles.Add(bf);
+                        bamlFiles.Add(entry);
                     }
                 }
                 // The first line alone decides the mode: if it names a localized file, every line
                 // is updated.
                 bool update = bamlFiles.Count > 0 && !string.IsNullOrEmpty(bamlFiles[0].LocalizedFile);
-                foreach (BamlFile bf in bamlFiles) {
-                    int conversionValue;
+                foreach (BamlFile entry in bamlFiles) {
+                    int fileResult;
                     if (update) {
-                        conversionValue = baml.UpdateBamlFile(bf.File, bf.LocalizedFile, bf.TranslationsFile);
+                        fileResult = baml.UpdateBamlFile(entry.File, entry.LocalizedFile, entry.TranslationsFile);
                     } else {
-                        conversionValue = baml.ProcessBamlFile(bf.File, bf.TranslationsFile);
+                        fileResult = baml.ProcessBamlFile(entry.File, entry.TranslationsFile);
                     }
                     // Each call resets Error, so it is empty for lines that succeeded.
-                    bf.Error = baml.Error;
-                    if (conversionValue != 0) {
+                    entry.Error = baml.Error;
+                    if (fileResult != 0) {
                         // The exit code is 1 if any line failed. Later lines still run.
-                        result = conversionValue;
+                        result = fileResult;
                     }
                 }
                 // The list is rewritten in place with absolute paths and each line's error as a
                 // fourth field. A missing localized path is written as an empty field.
-                using (StreamWriter f = new StreamWriter(bamlFilesList)) {
-                    foreach (BamlFile bf in bamlFiles) {
-                        f.WriteLine(bf.File + ";" + bf.TranslationsFile + ";" + bf.LocalizedFile + ";" + bf.Error);
+                using (StreamWriter writer = new StreamWriter(bamlFilesList)) {
+                    foreach (BamlFile entry in bamlFiles) {
+                        writer.WriteLine(entry.File + ";" + entry.TranslationsFile + ";" + entry.LocalizedFile + ";" + entry.Error);
                     }
                 }
                 return result;
