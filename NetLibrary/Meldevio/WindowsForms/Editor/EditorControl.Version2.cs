@@ -41,8 +41,8 @@ namespace Meldevio.WindowsForms.Editor
 
 		private Control selected;
 
-		private CaptureEvents CapturedEvents;
-		private InputHookHelper InputHookHelper;
+		private CaptureEvents capturedEvents;
+		private InputHookHelper inputHookHelper;
 
 		private int gridSize = 8;
 		private bool snapToGrid = true;
@@ -1285,18 +1285,18 @@ namespace Meldevio.WindowsForms.Editor
 
 			InitializeControl(host);
 
-			CapturedEvents = new CaptureEvents();
+			capturedEvents = new CaptureEvents();
 
-			CapturedEvents.MouseMessageReceived += new CaptureEvents.MouseEvent(HandleCapturedMouseEvent);
-			CapturedEvents.KeyMessageReceived += new CaptureEvents.KeyEvent(HandleKeyEvent);
+			capturedEvents.MouseMessageReceived += new CaptureEvents.MouseEvent(HandleCapturedMouseEvent);
+			capturedEvents.KeyMessageReceived += new CaptureEvents.KeyEvent(HandleKeyEvent);
 
-			if (this.InputHookHelper != null) {
-				this.InputHookHelper.Dispose();
+			if (this.inputHookHelper != null) {
+				this.inputHookHelper.Dispose();
 			}
-			this.InputHookHelper = new InputHookHelper();
-			this.InputHookHelper.KeyboardMessage += this.ProcessKey;
-			this.InputHookHelper.MouseMessage += this.ProcessMouse;
-			this.InputHookHelper.InstallHooks();
+			this.inputHookHelper = new InputHookHelper();
+			this.inputHookHelper.KeyboardMessage += this.ProcessKey;
+			this.inputHookHelper.MouseMessage += this.ProcessMouse;
+			this.inputHookHelper.InstallHooks();
 
 			ResxComponent c = components.Find(delegate(ResxComponent component) {
 				return component.name == "$this";

@@ -4,8 +4,8 @@ namespace NewTool.WindowsForms.Editor
 {
     class CaptureEvents : IMessageFilter
     {
-        public const int WM_LMOUSEDOWN = 0x0201;
-        public const int WM_LMOUSEUP = 0x0202;
+        public const int WM_LBUTTONDOWN = 0x0201;
+        public const int WM_LBUTTONUP = 0x0202;
         public const int WM_MOUSEMOVE = 0x0200;
         public const int WM_KEYDOWN = 0x0100;
         public const int VK_LEFT = 37;
@@ -22,8 +22,8 @@ namespace NewTool.WindowsForms.Editor
         bool IsMouseMessage(int message)
         {
             return
-                message == WM_LMOUSEDOWN ||
-                message == WM_LMOUSEUP ||
+                message == WM_LBUTTONDOWN ||
+                message == WM_LBUTTONUP ||
                 message == WM_MOUSEMOVE;
         }
 

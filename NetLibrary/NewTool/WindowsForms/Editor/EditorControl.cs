@@ -106,12 +106,12 @@ namespace NewTool.WindowsForms.Editor
 
         void HandleMouseEvent(Message message, Control control)
         {
-            if (message.Msg == CaptureEvents.WM_LMOUSEDOWN)
+            if (message.Msg == CaptureEvents.WM_LBUTTONDOWN)
             {
                 Select(control);
                 this.tracking = true;
             }
-            else if (message.Msg == CaptureEvents.WM_LMOUSEUP)
+            else if (message.Msg == CaptureEvents.WM_LBUTTONUP)
             {
                 this.tracking = false;
             }
@@ -128,40 +128,40 @@ namespace NewTool.WindowsForms.Editor
                 return;
 
             bool shift = (Control.ModifierKeys & Keys.Shift) == Keys.Shift;
-            bool ctrl = ((Control.ModifierKeys & Keys.Control) == Keys.Control)
+            bool resize = ((Control.ModifierKeys & Keys.Control) == Keys.Control)
                 || ((Control.ModifierKeys & Keys.Alt) == Keys.Alt);
             int size = shift ? 8 : 1;
 
             if (vKey == CaptureEvents.VK_RIGHT)
             {
-                if (ctrl)
+                if (resize)
                     selected.Width += size;                
                 else
                     selected.Left += size;
             }
             else if (vKey == CaptureEvents.VK_LEFT)
             {
-                if (ctrl)
+                if (resize)
                     selected.Width -= size;
                 else
                     selected.Left -= size;
             }
             else if (vKey == CaptureEvents.VK_UP)
             {
-                if (ctrl)
+                if (resize)
                     selected.Height -= size;
                 else
                     selected.Top -= size;                
             }
             else if (vKey == CaptureEvents.VK_DOWN)
             {
-                if (ctrl)
+                if (resize)
                     selected.Height += size;
                 else
                     selected.Top += size;
             }
             this.Select(selected);
-            if (ctrl)
+            if (resize)
                 ResizeControl(selected);
             else
                 MoveControl(selected);
@@ -197,10 +197,10 @@ namespace NewTool.WindowsForms.Editor
             else if (component is System.ComponentModel.Component)
             {
                 activeComponent = (System.ComponentModel.Component)component;
-                PropertyInfo proptery = activeComponent.GetType().GetProperty("Name");
-                if (proptery != null && proptery.PropertyType.Equals(typeof(string)))
+                PropertyInfo property = activeComponent.GetType().GetProperty("Name");
+                if (property != null && property.PropertyType.Equals(typeof(string)))
                 {
-                    proptery.SetValue(activeComponent, name, null);
+                    property.SetValue(activeComponent, name, null);
                     components.Add(activeComponent);
                 }
             }
@@ -282,10 +282,10 @@ namespace NewTool.WindowsForms.Editor
             else if (component is System.ComponentModel.Component)
             {
                 activeComponent = (System.ComponentModel.Component)component;
-                PropertyInfo proptery = activeComponent.GetType().GetProperty("Name");
-                if (proptery != null && proptery.PropertyType.Equals(typeof(string)))
+                PropertyInfo property = activeComponent.GetType().GetProperty("Name");
+                if (property != null && property.PropertyType.Equals(typeof(string)))
                 {
-                    proptery.SetValue(activeComponent, name, null);
+                    property.SetValue(activeComponent, name, null);
                     components.Add(activeComponent);
                 }
             }
@@ -298,8 +298,8 @@ namespace NewTool.WindowsForms.Editor
                 System.ComponentModel.Component component =
                     (System.ComponentModel.Component)components[i];
 
-                PropertyInfo proptery = component.GetType().GetProperty("Name");
-                if (proptery != null && name == (string)proptery.GetValue(component, null))
+                PropertyInfo property = component.GetType().GetProperty("Name");
+                if (property != null && name == (string)property.GetValue(component, null))
                 {
                     return component;
                 }
@@ -328,10 +328,10 @@ namespace NewTool.WindowsForms.Editor
                     if (controls.Length > 0)
                     {
                         Control container = controls[0];
-                        PropertyInfo proptery = container.GetType().GetProperty(propertyName);                        
-                        if (proptery != null)
+                        PropertyInfo property = container.GetType().GetProperty(propertyName);                        
+                        if (property != null)
                         {
-                            object value = proptery.GetValue(container, null);
+                            object value = property.GetValue(container, null);
                             if (value is Control)
                                 return (Control)value;
                         }
@@ -879,11 +879,11 @@ namespace NewTool.WindowsForms.Editor
             this.Controls.Add(this.host);
 
             InitializeControl(this.host);
-            if (this.CapturedEvents != null)
-                Application.RemoveMessageFilter(this.CapturedEvents);
-            this.CapturedEvents = new CaptureEvents();            
-            this.CapturedEvents.KeyMessageReceived += new CaptureEvents.KeyEvent(HandleKeyEvent);
-            Application.AddMessageFilter(this.CapturedEvents);
+            if (this.capturedEvents != null)
+                Application.RemoveMessageFilter(this.capturedEvents);
+            this.capturedEvents = new CaptureEvents();            
+            this.capturedEvents.KeyMessageReceived += new CaptureEvents.KeyEvent(HandleKeyEvent);
+            Application.AddMessageFilter(this.capturedEvents);
             interceptWindow = new InterceptWindow(this.host);
             ResxComponent root = list.Find(delegate(ResxComponent component)
             {
@@ -907,7 +907,7 @@ namespace NewTool.WindowsForms.Editor
         System.ComponentModel.Component activeComponent = null;
         Control selected = null;
         Tracker[] trackers = new Tracker[8];
-        CaptureEvents CapturedEvents;
+        CaptureEvents capturedEvents;
         bool tracking = false;
     }
 }

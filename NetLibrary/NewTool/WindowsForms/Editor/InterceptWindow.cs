@@ -9,8 +9,8 @@ namespace NewTool.WindowsForms.Editor
         const int WM_SYSCOMMAND = 0x0112;
         const int WM_NCRBUTTONUP = 0xA5;  //Right mouse no client area
         const int WM_NCHITTEST = 0x84;
-        const int WM_LMOUSEDOWN = 0x0201;
-        const int WM_LMOUSEUP = 0x0202;
+        const int WM_LBUTTONDOWN = 0x0201;
+        const int WM_LBUTTONUP = 0x0202;
         const int WM_MOUSEMOVE = 0x0200;
         const int SC_MINIMIZE = 0xF020;
         const int SC_MAXIMIZE = 0xF030;

@@ -14,22 +14,22 @@ namespace NewTool.WindowsForms.Editor
         protected override void OnPaint(PaintEventArgs e)
         {
             Font font = new Font("Arial", 8.0f);
-            SolidBrush solidBrush = new SolidBrush(Color.Red);
-            SolidBrush grayBrush = new SolidBrush(Color.Gray);
-            SolidBrush bkgBrush = new SolidBrush(Color.Pink);
+            SolidBrush textBrush = new SolidBrush(Color.Red);
+            SolidBrush borderBrush = new SolidBrush(Color.Gray);
+            SolidBrush fillBrush = new SolidBrush(Color.Pink);
             Rectangle rectangle = new Rectangle(0, 0, this.ClientSize.Width - 1, this.ClientSize.Height - 1);
-            e.Graphics.FillRectangle(bkgBrush, rectangle);
+            e.Graphics.FillRectangle(fillBrush, rectangle);
             e.Graphics.DrawString(
                 String.Format("Unknown component: {0}", this.TypeName),
                 font,
-                solidBrush,
+                textBrush,
                 0.0f, 0.0f);
-            Pen pen = new Pen(grayBrush);
+            Pen pen = new Pen(borderBrush);
             e.Graphics.DrawRectangle(pen, rectangle);
             pen.Dispose();
-            bkgBrush.Dispose();
-            grayBrush.Dispose();
-            solidBrush.Dispose();
+            fillBrush.Dispose();
+            borderBrush.Dispose();
+            textBrush.Dispose();
             font.Dispose();
         }
         
