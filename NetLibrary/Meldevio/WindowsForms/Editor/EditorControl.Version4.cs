@@ -38,8 +38,8 @@ namespace Meldevio.WindowsForms.Editor {
     private ArrayList assemblies       = new ArrayList();
     private Component activeComponent  = null;
     private Control selected           = null;
-    private CaptureEvents CapturedEvents;
-    private InputHookHelper InputHookHelper;
+    private CaptureEvents capturedEvents;
+    private InputHookHelper inputHookHelper;
 
     public EditorControl() {
       Dock      = DockStyle.None;
@@ -240,8 +240,8 @@ namespace Meldevio.WindowsForms.Editor {
     // Get the point
     private Point GetPoint(Message message, Control control) {
 
-      int x = (Int16)((IntPtr)message.LParam);
-      int y = (Int16)(((uint)(IntPtr)message.LParam >> 16));
+      int x = (Int16)message.LParam;
+      int y = (Int16)((uint)message.LParam >> 16);
 
       Point pos = control.PointToScreen(new Point(x, y));
       return(host.PointToClient(pos));
@@ -1139,18 +1139,18 @@ namespace Meldevio.WindowsForms.Editor {
       Controls.Add(host);
       InitializeControl(host);
 
-      CapturedEvents = new CaptureEvents();
-      CapturedEvents.MouseMessageReceived += new CaptureEvents.MouseEvent(HandleCapturedMouseEvent);
-      CapturedEvents.KeyMessageReceived   += new CaptureEvents.KeyEvent(HandleKeyEvent);
+      capturedEvents = new CaptureEvents();
+      capturedEvents.MouseMessageReceived += new CaptureEvents.MouseEvent(HandleCapturedMouseEvent);
+      capturedEvents.KeyMessageReceived   += new CaptureEvents.KeyEvent(HandleKeyEvent);
 
-      if(InputHookHelper != null)
-        InputHookHelper.Dispose();
-      InputHookHelper = new InputHookHelper();
+      if(inputHookHelper != null)
+        inputHookHelper.Dispose();
+      inputHookHelper = new InputHookHelper();
 
-      InputHookHelper.KeyboardMessage += ProcessKey;
-      InputHookHelper.MouseMessage    += ProcessMouse;
+      inputHookHelper.KeyboardMessage += ProcessKey;
+      inputHookHelper.MouseMessage    += ProcessMouse;
 
-      InputHookHelper.InstallHooks();
+      inputHookHelper.InstallHooks();
 
       ResxComponent part = allComponents.Find(delegate(ResxComponent component) { return (component.name == "$this"); });
       if(part != null) {

@@ -8,8 +8,8 @@ namespace NewTool.WindowsForms.Editor
         private nint ownerWindow;
         private int[] messages;
 
-        private const int WM_LMOUSEDOWN = 0x201;
-        private const int WM_LMOUSEUP = 0x202;
+        private const int WM_LBUTTONDOWN = 0x201;
+        private const int WM_LBUTTONUP = 0x202;
         private const int WM_MOUSEMOVE = 0x200;
 
         public delegate void Callback(Message message);
