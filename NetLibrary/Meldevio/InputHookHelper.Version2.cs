@@ -79,7 +79,7 @@ namespace Meldevio
     /// GetKeyState returns 16 bits, so shifting right by 15 leaves only the top bit, which is set
     /// while the key is down. For example, 0x8000 gives 1 and 0x0001 gives 0.
     /// </summary>
-    private bool HIWORD(uint value)
+    private bool IsKeyDown(uint value)
     {
       return (value >> 15) != 0;
     }
@@ -91,13 +91,13 @@ namespace Meldevio
     public int GetKeyStates()
     {
       int flags = 0;
-      if (HIWORD(NativeMethods.GetKeyState(0x01))) flags += 0x0001; // MK_LBUTTON
-      if (HIWORD(NativeMethods.GetKeyState(0x02))) flags += 0x0002; // MK_RBUTTON
-      if (HIWORD(NativeMethods.GetKeyState(0x10))) flags += 0x0004; // MK_SHIFT
-      if (HIWORD(NativeMethods.GetKeyState(0x11))) flags += 0x0008; // MK_CONTROL
-      if (HIWORD(NativeMethods.GetKeyState(0x04))) flags += 0x0010; // MK_MBUTTON
-      if (HIWORD(NativeMethods.GetKeyState(0x05))) flags += 0x0020; // MK_XBUTTON1
-      if (HIWORD(NativeMethods.GetKeyState(0x06))) flags += 0x0040; // MK_XBUTTON2
+      if (IsKeyDown(NativeMethods.GetKeyState(0x01))) flags += 0x0001; // MK_LBUTTON
+      if (IsKeyDown(NativeMethods.GetKeyState(0x02))) flags += 0x0002; // MK_RBUTTON
+      if (IsKeyDown(NativeMethods.GetKeyState(0x10))) flags += 0x0004; // MK_SHIFT
+      if (IsKeyDown(NativeMethods.GetKeyState(0x11))) flags += 0x0008; // MK_CONTROL
+      if (IsKeyDown(NativeMethods.GetKeyState(0x04))) flags += 0x0010; // MK_MBUTTON
+      if (IsKeyDown(NativeMethods.GetKeyState(0x05))) flags += 0x0020; // MK_XBUTTON1
+      if (IsKeyDown(NativeMethods.GetKeyState(0x06))) flags += 0x0040; // MK_XBUTTON2
       return flags;
     }
 
@@ -137,7 +137,7 @@ namespace Meldevio
         KeyboardMessage?.Invoke(
           this,
           new KeyboardMessageEventArgs(
-            (KeyboardMessage)(0x0100 + ((flags >> 31) & 1) + ((flags >> 29) & 1) * 4), lParam
+            (KeyboardMessage)((int)Meldevio.KeyboardMessage.KeyDown + ((flags >> 31) & 1) + ((flags >> 29) & 1) * 4), lParam
           )
         );
       }

@@ -35,12 +35,12 @@ namespace Meldevio
     /// <summary>
     /// The raw lParam the keyboard hook received, passed on undecoded.
     /// </summary>
-    public IntPtr lParam { get; private set; }
+    public IntPtr LParam { get; private set; }
 
     public KeyboardMessageEventArgs(KeyboardMessage keyboardMessage, IntPtr lParam)
     {
       MessageType = keyboardMessage;
-      this.lParam = lParam;
+      LParam = lParam;
     }
 
   }
@@ -62,7 +62,7 @@ namespace Meldevio
     internal static extern int UnhookWindowsHookEx(IntPtr hHook);
 
     [DllImport("user32.dll", EntryPoint = "CallNextHookEx")]
-    internal static extern IntPtr CallNextHookEx(IntPtr p0, int nCode, UIntPtr wParam, IntPtr lParam);
+    internal static extern IntPtr CallNextHookEx(IntPtr hHook, int nCode, UIntPtr wParam, IntPtr lParam);
 
     /// <summary>
     /// Callers use only the high bit of the 16-bit result, which means the key is down.

@@ -10,7 +10,7 @@ namespace Meldevio {
     public struct MouseHookStruct {
         public HookPoint pt;                 // POINT structure with the x- and y-coordinates of the cursor, in screen coordinates
         public IntPtr hwnd;                  // HWND of the window which will receive the mouse message
-        public uint wHitTestCodeflags;       // specifies the hit-test code
+        public uint wHitTestCode;       // specifies the hit-test code
         public IntPtr dwExtraInfo;           // ULONG_PTR pointer to additional information
     }
 

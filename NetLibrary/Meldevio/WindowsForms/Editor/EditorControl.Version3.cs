@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Resources;
 using System.Reflection;
 using System.ComponentModel;
-using Meldevio.WindowsForms.Editor.UsrCode;
 using System.IO;
 using System.Collections.Generic;
 using Assembly = System.Reflection.Assembly;
@@ -57,8 +56,8 @@ namespace Meldevio.WindowsForms.Editor
 
 		#region Events for trapping keyboard & mouse activities
 		
-		private CaptureEvents CapturedEvents;
-		private InputHookHelper InputHookHelper;
+		private CaptureEvents capturedEvents;
+		private InputHookHelper inputHookHelper;
 
 		#endregion
 
@@ -534,7 +533,7 @@ namespace Meldevio.WindowsForms.Editor
 				if (control.Parent == null)
 					return;
 
-				bool useSnapToGrid = ((InputHookHelper.GetKeyStates() & 4) == 0);
+				bool useSnapToGrid = ((inputHookHelper.GetKeyStates() & 4) == 0);
                                 
                 // Handle drag events
                 if (control is Tracker || activeTracker != null)
@@ -1347,11 +1346,11 @@ namespace Meldevio.WindowsForms.Editor
 			InitializeControl(host);
 
 			// Add mouse handler for the host form, in place of the previous one
-			if (InputHookHelper != null)
-				InputHookHelper.Dispose();
-			InputHookHelper = new InputHookHelper();
-			InputHookHelper.MouseMessage += new EventHandler<MouseMessageEventArgs>(ProcessMouse);
-			InputHookHelper.InstallHooks();
+			if (inputHookHelper != null)
+				inputHookHelper.Dispose();
+			inputHookHelper = new InputHookHelper();
+			inputHookHelper.MouseMessage += new EventHandler<MouseMessageEventArgs>(ProcessMouse);
+			inputHookHelper.InstallHooks();
 
 			// Find root component
 			ResxComponent rootComponent = componentList.Find(delegate(ResxComponent component)

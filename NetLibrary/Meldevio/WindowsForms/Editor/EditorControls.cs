@@ -182,8 +182,8 @@ namespace Meldevio.WindowsForms.Editor
   /// </summary>
   class CaptureEvents : IMessageFilter
   {
-    public const int WM_LMOUSEDOWN = 0x0201;
-    public const int WM_LMOUSEUP = 0x0202;
+    public const int WM_LBUTTONDOWN = 0x0201;
+    public const int WM_LBUTTONUP = 0x0202;
     public const int WM_MOUSEMOVE = 0x0200;
     public const int WM_KEYDOWN = 0x0100;
     public const int MK_LBUTTON = 0x0001; /* The left mouse button is down.*/
@@ -205,7 +205,7 @@ namespace Meldevio.WindowsForms.Editor
 
     private bool IsMouseMessage(int message)
     {
-      return ((message == WM_LMOUSEDOWN) || (message == WM_LMOUSEUP) || (message == WM_MOUSEMOVE));
+      return ((message == WM_LBUTTONDOWN) || (message == WM_LBUTTONUP) || (message == WM_MOUSEMOVE));
     }
 
     private bool IsKeyMessage(int message)
