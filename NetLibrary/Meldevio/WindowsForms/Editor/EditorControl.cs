@@ -9,7 +9,6 @@ using System.Resources.Extensions;
 using System.Windows.Forms;
 
 using Drawing = System.Drawing;
-using Windows = System.Windows;
 
 namespace Meldevio.WindowsForms.Editor
 {
@@ -209,9 +208,9 @@ namespace Meldevio.WindowsForms.Editor
 		{
 			if (value == 0)
 				return 0;
-			int z = value / gridSize;
+			int steps = value / gridSize;
 			int residual = value % gridSize;
-			int result = gridSize * z;
+			int result = gridSize * steps;
 			if (residual > gridSize / 2)
 				result += gridSize;
 			else if (residual < -gridSize / 2)
