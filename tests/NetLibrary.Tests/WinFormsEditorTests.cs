@@ -35,6 +35,10 @@ namespace NetLibrary.Tests
 
         public WinFormsEditorTests()
         {
+            // An editor keeps its mouse hook until it is finalized: the editors of earlier tests
+            // are finalized here, not while this test plays the mouse to the hooks.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             editor.Select += name => events.Add("Select " + name);
             editor.Move += (name, x, y) => events.Add("Move " + name + " " + x + " " + y);
             editor.Resize += (name, width, height) => events.Add("Resize " + name + " " + width + " " + height);
